@@ -4,7 +4,6 @@ using SoldeVex.PriveBex.Core.Util;
 using SoldeVex.PriveBex.Data.Access;
 using SoldeVex.PriveBex.Data.Core;
 using SoldeVex.PriveBex.Data.Element;
-using SoldeVex.PriveBex.Service.Data.Contract;
 using System;
 using System.Collections.Generic;
 using System.Configuration;

@@ -2,21 +2,17 @@ using System;
 using System.Linq;
 using System.Text;
 using System.Collections.Generic;
-using SoldeVex.PriveBex.Data.Core.CMD;
 using SoldeVex.PriveBex.Data.Access;
-using SoldeVex.PriveBex.Data.Access.Interface;
 using SoldeVex.PriveBex.Data.Element;
 using System.Configuration;
 using SoldeVex.PriveBex.Core.MailUtility;
 using SoldeVex.PriveBex.Core.Util;
 using SoldeVex.PriveBex.Core.Application.Message;
-using SoldeVex.PriveBex.Data.Core.View;
 
 namespace SoldeVex.PriveBex.Implementation.Data.Element
 {
     public partial class LoadDataSet
     {
-        private static LoadDataSet instance = null;
 
         //Untuk Susun Stock Allocation PTR
         public IEnumerable<Dictionary<string, object>> PDSTRALLOCATION(string _params)
@@ -55,7 +51,7 @@ namespace SoldeVex.PriveBex.Implementation.Data.Element
                 //LorroVex_extensions (10062013)
                 //====================================
                 List<WhereClause> lWhereclause = new List<WhereClause>();
-                lWhereclause.Add(new WhereClause() { FieldName = "MaterialID", Operator = DataAccessLogic.Equal, TargetValue = sMaterialID });
+                lWhereclause.Add(new WhereClause() { FieldName = "MaterialID", Operator = WhereClauseOperator.Equal, TargetValue = sMaterialID });
                 string SourceType = dbDac.GetData("PMDMAT0001", lWhereclause).FirstOrDefault()["SourceType"].ToString();
                 //====================================
                 if (sItemType != "0")
@@ -192,7 +188,7 @@ namespace SoldeVex.PriveBex.Implementation.Data.Element
                 //LorroVex_extensions (10062013)
                 //====================================
                 List<WhereClause> lWhereclause = new List<WhereClause>();
-                lWhereclause.Add(new WhereClause() { FieldName = "MaterialID", Operator = DataAccessLogic.Equal, TargetValue = sMaterialID });
+                lWhereclause.Add(new WhereClause() { FieldName = "MaterialID", Operator = WhereClauseOperator.Equal, TargetValue = sMaterialID });
                 string SourceType = dbDac.GetData("PMDMAT0001", lWhereclause).FirstOrDefault()["SourceType"].ToString();
                 //====================================
                 if (sItemType != "0")
@@ -418,7 +414,7 @@ select * from @TblMat6";
                 
                 //LorroVex_extensions (10062013)
                 List<WhereClause> lWhereclause = new List<WhereClause>();
-                lWhereclause.Add(new WhereClause() { FieldName = "MaterialID", Operator = DataAccessLogic.Equal, TargetValue = sItemID });
+                lWhereclause.Add(new WhereClause() { FieldName = "MaterialID", Operator = WhereClauseOperator.Equal, TargetValue = sItemID });
                 string SourceType = dbDac.GetData("PMDMAT0001", lWhereclause).FirstOrDefault()["SourceType"].ToString();
                 //====================================
                 if (sItemType != "0")

@@ -1,7 +1,6 @@
 using SoldeVex.PriveBex.Data.Access;
 using SoldeVex.PriveBex.Data.Core;
 using SoldeVex.PriveBex.Data.Element;
-using SoldeVex.PriveBex.Service.Data.Contract;
 using SoldeVex.PriveBex.Service.Data.Contract.Workflow;
 using System;
 using System.Collections.Generic;

@@ -14,13 +14,8 @@ using System.Text;
 
 namespace SoldeVex.PriveBex.Implementation.Data.Element
 {
-    public class LoadDataSet
+    public partial class LoadDataSet
     {
-
-        public static LoadDataSet Instance
-        {
-            get { return new LoadDataSet(); }
-        }
 
         private static string SqlEscape(string value)
         {

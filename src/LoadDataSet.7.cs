@@ -4,7 +4,6 @@ using System.Linq;
 using System.Text;
 using SoldeVex.PriveBex.Data.Access;
 using SoldeVex.PriveBex.Core.Application.Message;
-using SoldeVex.PriveBex.Service.Data.Contract;
 using System.Configuration;
 using SoldeVex.PriveBex.Core.Util;
 using SoldeVex.PriveBex.Business.WorkFlow;
@@ -13,19 +12,8 @@ using SoldeVex.PriveBex.Core.Web;
 
 namespace SoldeVex.PriveBex.Implementation.Data.Element
 {
-    public  class LoadDataSet
+    public partial class LoadDataSet
     {
-        #region Properties
-
-        public static LoadDataSet Instance
-        {
-            get
-            {
-                return new LoadDataSet();
-            }
-        }
-
-        #endregion
 
         #region Methods
         /// <summary>

@@ -8,7 +8,6 @@ using SoldeVex.PriveBex.Core.Util;
 using SoldeVex.PriveBex.Core.Web;
 using SoldeVex.PriveBex.Data.Access;
 using SoldeVex.PriveBex.Data.Element;
-using SoldeVex.PriveBex.Service.Data.Contract;
 using System.IO;
 using System.Data.SqlTypes;
 using System.Text;
@@ -144,8 +143,8 @@ namespace SoldeVex.PriveBex.Implementation.Data.Element
                 whereClauses.Add(new WhereClause { FieldName = "ObjectID", Operator = WhereClauseOperator.Equal, TargetValue = _TrainingEvent });
                 whereClauses.Add(new WhereClause { FieldName = "EmployeeID", Operator = WhereClauseOperator.Equal, TargetValue = _EmployeeId });
                 whereClauses.Add(new WhereClause { FieldName = "ObjectClass", Operator = WhereClauseOperator.Equal, TargetValue = "DE" });
-                whereClauses.Add(new WhereClause { FieldName = "StartDate", Operator = WhereClauseOperator.LesserEqual, TargetValue = _currDate });
-                whereClauses.Add(new WhereClause { FieldName = "EndDate", Operator = WhereClauseOperator.GreaterEqual, TargetValue = _currDate });
+                whereClauses.Add(new WhereClause { FieldName = "StartDate", Operator = WhereClauseOperator.LessThanOrEqual, TargetValue = _currDate });
+                whereClauses.Add(new WhereClause { FieldName = "EndDate", Operator = WhereClauseOperator.GreaterThanOrEqual, TargetValue = _currDate });
                 var _dataTraineEventEmployees = database.GetData("PHROM0036", whereClauses);
                 if (_dataTraineEventEmployees.Count() > 0)
                 {
@@ -155,8 +154,8 @@ namespace SoldeVex.PriveBex.Implementation.Data.Element
                     _tempwhereClauses.Clear();
                     _tempwhereClauses.Add(new WhereClause { FieldName = "ObjectID", Operator = WhereClauseOperator.Equal, TargetValue = _TrainingType });
                     _tempwhereClauses.Add(new WhereClause { FieldName = "Course", Operator = WhereClauseOperator.Equal, TargetValue = _CourseId });
-                    _tempwhereClauses.Add(new WhereClause { FieldName = "StartDate", Operator = WhereClauseOperator.LesserEqual, TargetValue = _currDate });
-                    _tempwhereClauses.Add(new WhereClause { FieldName = "EndDate", Operator = WhereClauseOperator.GreaterEqual, TargetValue = _currDate });
+                    _tempwhereClauses.Add(new WhereClause { FieldName = "StartDate", Operator = WhereClauseOperator.LessThanOrEqual, TargetValue = _currDate });
+                    _tempwhereClauses.Add(new WhereClause { FieldName = "EndDate", Operator = WhereClauseOperator.GreaterThanOrEqual, TargetValue = _currDate });
                     var _dataTrainingCourse = database.GetData("PHROM0042", _tempwhereClauses);
 
                     whereClauses.Clear();
@@ -177,8 +176,8 @@ namespace SoldeVex.PriveBex.Implementation.Data.Element
 
                             whereClauses.Clear();
                             whereClauses.Add(new WhereClause { FieldName = "ObjectID", Operator = WhereClauseOperator.Equal, TargetValue = _TrainingType });
-                            whereClauses.Add(new WhereClause { FieldName = "StartDate", Operator = WhereClauseOperator.LesserEqual, TargetValue = _currDate });
-                            whereClauses.Add(new WhereClause { FieldName = "EndDate", Operator = WhereClauseOperator.GreaterEqual, TargetValue = _currDate });
+                            whereClauses.Add(new WhereClause { FieldName = "StartDate", Operator = WhereClauseOperator.LessThanOrEqual, TargetValue = _currDate });
+                            whereClauses.Add(new WhereClause { FieldName = "EndDate", Operator = WhereClauseOperator.GreaterThanOrEqual, TargetValue = _currDate });
                             whereClauses.Add(new WhereClause { FieldName = "Course", Operator = WhereClauseOperator.Equal, TargetValue = _CourseId });
                             var _dataTrainingCourses = database.GetData("PHROM0041", whereClauses);
                             if (_dataTrainingCourses.Count() > 0)
@@ -202,8 +201,8 @@ namespace SoldeVex.PriveBex.Implementation.Data.Element
 
                             whereClauses.Clear();
                             whereClauses.Add(new WhereClause { FieldName = "ObjectID", Operator = WhereClauseOperator.Equal, TargetValue = _TrainingType });
-                            whereClauses.Add(new WhereClause { FieldName = "StartDate", Operator = WhereClauseOperator.LesserEqual, TargetValue = _currDate });
-                            whereClauses.Add(new WhereClause { FieldName = "EndDate", Operator = WhereClauseOperator.GreaterEqual, TargetValue = _currDate });
+                            whereClauses.Add(new WhereClause { FieldName = "StartDate", Operator = WhereClauseOperator.LessThanOrEqual, TargetValue = _currDate });
+                            whereClauses.Add(new WhereClause { FieldName = "EndDate", Operator = WhereClauseOperator.GreaterThanOrEqual, TargetValue = _currDate });
                             whereClauses.Add(new WhereClause { FieldName = "Course", Operator = WhereClauseOperator.Equal, TargetValue = _CourseId });
                             var _dataTrainingCourses = database.GetData("PHROM0041", whereClauses);
                             if (_dataTrainingCourses.Count() > 0)

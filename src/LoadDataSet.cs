@@ -14,7 +14,7 @@ using SoldeVex.PriveBex.Data.Core;
 
 namespace SoldeVex.PriveBex.Implementation.Data.Element
 {
-    public class LoadDataSet
+    public partial class LoadDataSet
     {
         private static LoadDataSet instance;
 
