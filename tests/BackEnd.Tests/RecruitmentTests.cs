@@ -44,7 +44,7 @@ namespace BackEnd.Tests
         }
 
         [Fact]
-        public void ApplicantIsMailedThroughTheConfiguredSmtpServer()
+        public async Task ApplicantIsMailedThroughTheConfiguredSmtpServer()
         {
             TcpListener listener = new TcpListener(IPAddress.Loopback, 0);
             listener.Start();
@@ -56,7 +56,7 @@ namespace BackEnd.Tests
 
             var answer = LoadDataSet.Instance.SendMail("phrrc0002,A1");
 
-            string mail = received.Result;
+            string mail = await received;
             listener.Stop();
             Assert.Equal("A1", answer[0]["EmployeeID"]);
             Assert.Contains("RCPT TO:<applicant@example.com>", mail);
