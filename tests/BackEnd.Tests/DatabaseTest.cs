@@ -24,27 +24,20 @@ namespace BackEnd.Tests
             Run(File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "schema.sql")));
         }
 
-        /// <summary>
-        /// Runs SQL on the test database; "{today}" stands for today's yyyyMMdd.
-        /// </summary>
         protected static void Run(string sql)
         {
-            using (DbConnection connection = StandInFactory.Instance.CreateConnection())
+            using (DbConnection connection = Open())
             {
-                connection.ConnectionString = "Initial Catalog=BACKENDTEST";
-                connection.Open();
                 DbCommand command = connection.CreateCommand();
-                command.CommandText = sql.Replace("{today}", Today);
+                command.CommandText = sql;
                 command.ExecuteNonQuery();
             }
         }
 
         protected static List<Dictionary<string, object>> Query(string sql)
         {
-            using (DbConnection connection = StandInFactory.Instance.CreateConnection())
+            using (DbConnection connection = Open())
             {
-                connection.ConnectionString = "Initial Catalog=BACKENDTEST";
-                connection.Open();
                 DbCommand command = connection.CreateCommand();
                 command.CommandText = sql;
                 List<Dictionary<string, object>> rows = new List<Dictionary<string, object>>();
@@ -55,6 +48,14 @@ namespace BackEnd.Tests
                 }
                 return rows;
             }
+        }
+
+        private static DbConnection Open()
+        {
+            DbConnection connection = StandInFactory.Instance.CreateConnection();
+            connection.ConnectionString = "Initial Catalog=BACKENDTEST";
+            connection.Open();
+            return connection;
         }
 
         protected static List<string> Column(IEnumerable<Dictionary<string, object>> rows, string name)

@@ -25,7 +25,7 @@ namespace BackEnd.Tests
         {
             Assert.Equal(new[] { "WH2:10:1", "WH1:5:1" }, Allocated(LoadDataSet.Instance.PDSTRALLOCATION(@"[{""ItemType"":""0"",""Material"":""M1"",""QuantityTransaction"":""15""}]"), "WareHouse"));
             var production = LoadDataSet.Instance.PDSTRALLOCATIONPROD(@"[{""MaterialID"":""M1"",""Quantity"":4}]").Single();
-            Assert.Equal(new object[] { "4", "1", "M1" }, new[] { production["StockAllocation"], production["ItemStatus"], production["MaterialID"] });
+            Assert.Equal(new object[] { "WH2", "4", "1", "M1" }, new[] { production["WareHouse"], production["StockAllocation"], production["ItemStatus"], production["MaterialID"] });
         }
 
         [Fact]

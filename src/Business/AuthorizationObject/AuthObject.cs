@@ -36,7 +36,7 @@ namespace SoldeVex.PriveBex.Business.AuthorizationObject
                 return new List<Dictionary<string, string>>();
 
             return database.GetData(store, DictionaryData.Instance.GetWhereClauseByString(filter ?? string.Empty))
-                .Select(row => row.ToDictionary(field => field.Key, field => Convert.ToString(field.Value)))
+                .Select(row => row.ToDictionary(field => field.Key, field => Convert.ToString(field.Value), StringComparer.OrdinalIgnoreCase))
                 .ToList();
         }
     }

@@ -30,7 +30,8 @@ namespace SoldeVex.PriveBex.Data.Access
         }
 
         /// <summary>
-        /// Runs the SQL with its parameters and answers the rows of its first result set; the statements after it still run.
+        /// Runs the SQL with its parameters and answers the rows of its first result set, each a dictionary whose column
+        /// names, as in SQL Server, are read in any letter case; the statements after it still run.
         /// A failing statement leaves its error message in message and answers no rows.
         /// </summary>
         public List<Dictionary<string, object>> ExecuteToDictionary(DbParameter[] parameters, out DbParameter[] outputParameters, string sql, out string message)
@@ -81,7 +82,7 @@ namespace SoldeVex.PriveBex.Data.Access
             List<Dictionary<string, object>> rows = new List<Dictionary<string, object>>();
             while (reader.Read())
             {
-                Dictionary<string, object> row = new Dictionary<string, object>();
+                Dictionary<string, object> row = new Dictionary<string, object>(StringComparer.OrdinalIgnoreCase);
                 for (int i = 0; i < reader.FieldCount; i++)
                 {
                     row[reader.GetName(i)] = reader.GetValue(i);
