@@ -129,10 +129,9 @@ namespace SqlServerStandIn
             foreach (List<string> statement in Split(tokens))
             {
                 List<string> rewritten = Substitute(statement, tableVariables, scalarVariables);
-                int declared = Next(rewritten, -1);
-                if (Is(rewritten, declared, "DECLARE") && rewritten[Next(rewritten, declared)].StartsWith("@"))
+                int declared = Next(rewritten, -1), name = Next(rewritten, declared);
+                if (Is(rewritten, declared, "DECLARE") && name < rewritten.Count && rewritten[name].StartsWith("@"))
                 {
-                    int name = Next(rewritten, declared);
                     int table = Next(rewritten, name);
                     if (Is(rewritten, table, "AS"))
                         table = Next(rewritten, table);
