@@ -166,7 +166,7 @@ namespace SoldeVex.PriveBex.Implementation.Data.Element
                     {
                         string authorizedEmpId = outputAuth.FirstOrDefault()["EmployeeID"].ToString().Replace(" ", "");
                         string outputAuthEmpID = item["EmployeeID"].ToString();
-                        if (authorizedEmpId.Contains(outputAuthEmpID))
+                        if (authorizedEmpId.Contains("'" + outputAuthEmpID.Replace("'", "''") + "'"))
                         {
                             if (splitParam[0] != "0001" && splitParam[0] != "0002")
                             {
@@ -231,7 +231,7 @@ namespace SoldeVex.PriveBex.Implementation.Data.Element
                 
                 foreach (Dictionary<string, object> itemUser in outputCompany)
                 {
-                    IEnumerable<Dictionary<string, object>> outputExistUser = outputUser.Where(x => x["UserName"].ToString() != itemUser["UserName"].ToString() && x["UserType"].ToString() != itemUser["UserType"].ToString());
+                    IEnumerable<Dictionary<string, object>> outputExistUser = outputUser.Where(x => x["UserName"].ToString() == itemUser["UserName"].ToString() && x["UserType"].ToString() == itemUser["UserType"].ToString());
                     if (outputExistUser.Count() == 0)
                     {
                         outputExistingUser.Add(itemUser);

@@ -294,7 +294,7 @@ namespace SoldeVex.PriveBex.Implementation.Data.Element
 
             string[] splitParam = _params.Split(',').Select(p => p.Replace("'", "''")).ToArray();
             
-            string sqlParam = @" Delete From PMDMAT0006 where MaterialID = '" + splitParam[5] + @"' SELECT * INTO tmpBOM FROM (SELECT * FROM PMDBOMBACKER where BackerID = '" + splitParam[0] + @"' UNION All SELECT * FROM PMDBOMCOLOR where ColorID = '" + splitParam[1] + @"' UNION All SELECT * FROM PMDBOMRP where RPID = '" + splitParam[2] + @"' UNION All SELECT * FROM PMDBOMEFCT where EffectID = '" + splitParam[3] + @"') as tmp update tmpBOM set BackerID = '" + splitParam[5] + @"' SELECT ROW_NUMBER() OVER(ORDER BY BackerID ASC) AS Seq, * From tmpBOM Insert into PMDMAT0006 (MaterialID, SeqID, Quantity, Process, CreateBy, CreateDate, ChangeBy, ChangeDate,Price, ItemID,MaterialType ) SELECT BackerID, ROW_NUMBER() OVER(ORDER BY BackerID ASC) AS SeqID, Quantity, Process,'" + splitParam[4] + @"', (SELECT FORMAT ( GETDATE(), 'yyyyMMddHHmmss') AS CreateDate), '" + splitParam[4] + @"', (SELECT FORMAT ( GETDATE(), 'yyyyMMddHHmmss') AS ChangeDate),Price, ItemID,MaterialType  From tmpBOM drop table tmpBOM";
+            string sqlParam = @" Delete From PMDMAT0006 where MaterialID = '" + splitParam[5] + @"' SELECT * INTO #tmpBOM FROM (SELECT * FROM PMDBOMBACKER where BackerID = '" + splitParam[0] + @"' UNION All SELECT * FROM PMDBOMCOLOR where ColorID = '" + splitParam[1] + @"' UNION All SELECT * FROM PMDBOMRP where RPID = '" + splitParam[2] + @"' UNION All SELECT * FROM PMDBOMEFCT where EffectID = '" + splitParam[3] + @"') as tmp update #tmpBOM set BackerID = '" + splitParam[5] + @"' SELECT ROW_NUMBER() OVER(ORDER BY BackerID ASC) AS Seq, * From #tmpBOM Insert into PMDMAT0006 (MaterialID, SeqID, Quantity, Process, CreateBy, CreateDate, ChangeBy, ChangeDate,Price, ItemID,MaterialType ) SELECT BackerID, ROW_NUMBER() OVER(ORDER BY BackerID ASC) AS SeqID, Quantity, Process,'" + splitParam[4] + @"', (SELECT FORMAT ( GETDATE(), 'yyyyMMddHHmmss') AS CreateDate), '" + splitParam[4] + @"', (SELECT FORMAT ( GETDATE(), 'yyyyMMddHHmmss') AS ChangeDate),Price, ItemID,MaterialType  From #tmpBOM drop table #tmpBOM";
 
             IEnumerable<Dictionary<string, object>> retval = dbDac.GetDataDictionaryByQuery(sqlParam, ref errMsgBOM);
 
@@ -472,7 +472,7 @@ select * from @TblMat6";
                                     iQty = Math.Abs(iStockAlloc);
 
                                 }
-                                list["PriceAmount"] = iPriceAmount;
+                                list["PriceAmount"] = iPriceAmount * (decimal)list["Quantity"] / decimal.Parse(x["QuantityProd"].ToString());
                                 list["Currency"] = sCurrency;
                                 list["ItemType"] = sSeqDocProdItemID;
                                 Dictionary<string, object> newItem = new Dictionary<string, object>();

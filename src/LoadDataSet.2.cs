@@ -242,7 +242,7 @@ namespace SoldeVex.PriveBex.Implementation.Data.Element
                 sbQry.Append("                        ) AS LastActionPIC , ");
                 sbQry.Append("                        ( SELECT TOP ( 1 ) ");
                 sbQry.Append("                                    CASE WHEN ( ExecuteDate IS NOT NULL ");
-                sbQry.Append("                                                OR ExecuteDate <> '' ");
+                sbQry.Append("                                                AND ExecuteDate <> '' ");
                 sbQry.Append("                                              ) THEN ExecuteDate ");
                 sbQry.Append("                                         ELSE InboundDate ");
                 sbQry.Append("                                    END ");
@@ -401,6 +401,10 @@ namespace SoldeVex.PriveBex.Implementation.Data.Element
 
 
             Dictionary<string, object> employeeGrade = GetEmployeeGradeClass(_params).FirstOrDefault();
+            if (employeeGrade == null)
+            {
+                return result;
+            }
 
             string query = " SELECT  *" +
                            "       FROM    PHRTVTOEMP " +
@@ -480,6 +484,10 @@ namespace SoldeVex.PriveBex.Implementation.Data.Element
 
             Dictionary<string, object> employeeGrade = GetEmployeeGradeClass(_params).FirstOrDefault();
             Dictionary<string, object> employeeGradeclass = GetEmployeeGradeClassMD(_params).FirstOrDefault();
+            if (employeeGradeclass == null)
+            {
+                return result;
+            }
 
             string query = " SELECT  *" +
                          "        FROM    dbo.phrtvtoroute WITH ( NOLOCK )" +
@@ -516,6 +524,10 @@ namespace SoldeVex.PriveBex.Implementation.Data.Element
 
             Dictionary<string, object> employeeGrade = GetEmployeeGradeClass(_params).FirstOrDefault();
             Dictionary<string, object> employeeGradeclass = GetEmployeeGradeClassMD(_params).FirstOrDefault();
+            if (employeeGradeclass == null)
+            {
+                return result;
+            }
 
             string query = " SELECT  *" +
                           "        FROM    dbo.PHRTVTOACCOM WITH ( NOLOCK )" +

@@ -37,9 +37,13 @@ namespace SoldeVex.PriveBex.Implementation.Data.Element
 
             //Class
             Dictionary<string, object> dynamicObjClass = GetEmployeeGradeClass(_params).FirstOrDefault();
-            // Company, travel grade and class come from this lookup; if it returns no row,
-            // FirstOrDefault yields null and the indexing below throws.
+            // Company, travel grade and class come from this lookup; an employee without a travel
+            // grade on the date has no travel costs.
             Dictionary<string, object> dynamicObjClassMD = GetEmployeeGradeClassMD(_params).FirstOrDefault();
+            if (dynamicObjClassMD == null)
+            {
+                return _result;
+            }
 
             // Each dimension accepts its own value or '*', and the row must be valid on the date
             // in _parameter[1]. GROUP BY removes duplicate cost types coming from several matching
@@ -123,6 +127,10 @@ namespace SoldeVex.PriveBex.Implementation.Data.Element
             //Class
             Dictionary<string, object> dynamicObjClass = GetEmployeeGradeClass(_params).FirstOrDefault();
             Dictionary<string, object> dynamicObjClassMD = GetEmployeeGradeClassMD(_params).FirstOrDefault();
+            if (dynamicObjClassMD == null)
+            {
+                return _result;
+            }
 
             string _query = @" SELECT  Currency
         FROM    dbo.PHRTVTOCOST WITH ( NOLOCK )
@@ -199,6 +207,10 @@ namespace SoldeVex.PriveBex.Implementation.Data.Element
             //Class
             Dictionary<string, object> dynamicObjClass = GetEmployeeGradeClass(_params).FirstOrDefault();
             Dictionary<string, object> dynamicObjClassMD = GetEmployeeGradeClassMD(_params).FirstOrDefault();
+            if (dynamicObjClassMD == null)
+            {
+                return _result;
+            }
 
             // CostType and Currency are matched exactly here with no '*' fallback, so they must be
             // concrete values; the other dimensions still accept wildcards.

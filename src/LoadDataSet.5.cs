@@ -322,7 +322,7 @@ namespace SoldeVex.PriveBex.Implementation.Data.Element
                 });
                 foreach (var itemUser in data3)
                 {
-                    var tempData4 = user.Where(x => x["UserName"].ToString() != itemUser["UserName"].ToString() && x["UserType"].ToString() != itemUser["UserType"].ToString());
+                    var tempData4 = user.Where(x => x["UserName"].ToString() == itemUser["UserName"].ToString() && x["UserType"].ToString() == itemUser["UserType"].ToString());
                     if (tempData4.Count() == 0)
                     {
                         data4.Add(itemUser);
@@ -378,7 +378,12 @@ namespace SoldeVex.PriveBex.Implementation.Data.Element
 
             if (data.Count() == 0)
             {
-                string wsType = db.GetData("PHRPA0025", wheres).FirstOrDefault()["WorkScheduleType"].ToString();
+                Dictionary<string, object> workSchedule = db.GetData("PHRPA0025", wheres).FirstOrDefault();
+                if (workSchedule == null)
+                {
+                    return data;
+                }
+                string wsType = workSchedule["WorkScheduleType"].ToString();
                 string startDate = wheres.Where(x => x.FieldName == "StartDate").ToList().FirstOrDefault().TargetValue.ToString();
 
                 wheres.Clear();

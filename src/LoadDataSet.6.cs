@@ -288,9 +288,12 @@ namespace SoldeVex.PriveBex.Implementation.Data.Element
                 });
                 IEnumerable<Dictionary<string, object>> ltable = db.GetData(tableuse, whereclause);
                 
-                resultitem.Add(key, ltable.FirstOrDefault()[fieldkeyDesc].ToString());
+                if (ltable.Count() > 0)
+                {
+                    resultitem.Add(key, ltable.FirstOrDefault()[fieldkeyDesc].ToString());
              
-                result.Add(resultitem);
+                    result.Add(resultitem);
+                }
             }
             return result;
             
@@ -349,13 +352,6 @@ namespace SoldeVex.PriveBex.Implementation.Data.Element
                 IEnumerable<Dictionary<string, object>> assemployexsist = db.GetDataDictionaryByQuery(EMPsql, out lastSQLExecuted);
                 result = applicant;
                 result.AddRange(assemployexsist);
-
-                if (appexsist.Count() > 0)
-                {
-                    result = appexsist.ToList();
-                }
-
-
             }
 
             if (modestate == "APPT" || modestate == "EMPI")

@@ -105,17 +105,20 @@ namespace SoldeVex.PriveBex.Implementation.Data.Element
                 var _TimerRequest = _dataTimerRequest.FirstOrDefault();
 
                 Dictionary<string, object> _datatimer = _TimerRequest;
-                whereClauses.Add(new WhereClause { FieldName = "ID", Operator = WhereClauseOperator.Equal, TargetValue = _TimerRequest["ID"].ToString() });
+                if (_TimerRequest != null)
+                {
+                    whereClauses.Add(new WhereClause { FieldName = "ID", Operator = WhereClauseOperator.Equal, TargetValue = _TimerRequest["ID"].ToString() });
 
-                var _fathompArea = DateConverter.Instance.DatetimeToDateStrDB14(DateTime.Now);
+                    var _fathompArea = DateConverter.Instance.DatetimeToDateStrDB14(DateTime.Now);
 
-                _datafield.Add(new SolreraDataField() { FieldName = "Status", FieldDataType = DataType.Varchar, DataValue = "F" });
-                _datafield.Add(new SolreraDataField() { FieldName = "TimeStart", FieldDataType = DataType.Varchar, DataValue = _TimeStart });
-                _datafield.Add(new SolreraDataField() { FieldName = "TimeEnd", FieldDataType = DataType.Varchar, DataValue = _fathompArea });
-                _datafield.Add(new SolreraDataField() { FieldName = "Score", FieldDataType = DataType.Decimal, DataValue = _nilaiUjian });
+                    _datafield.Add(new SolreraDataField() { FieldName = "Status", FieldDataType = DataType.Varchar, DataValue = "F" });
+                    _datafield.Add(new SolreraDataField() { FieldName = "TimeStart", FieldDataType = DataType.Varchar, DataValue = _TimeStart });
+                    _datafield.Add(new SolreraDataField() { FieldName = "TimeEnd", FieldDataType = DataType.Varchar, DataValue = _fathompArea });
+                    _datafield.Add(new SolreraDataField() { FieldName = "Score", FieldDataType = DataType.Decimal, DataValue = _nilaiUjian });
 
 
-                database.UpdateData("PHRTRTIMER", _datafield, whereClauses);
+                    database.UpdateData("PHRTRTIMER", _datafield, whereClauses);
+                }
 
                 whereClauses.Clear();
 

@@ -423,10 +423,10 @@ namespace SoldeVex.PriveBex.Implementation.Data.Element
                     AND p.StartDate <= '" + _curDate + @"'
                    AND p.EndDate >= '" + _curDate + "' " +
                 "");
-            if (_params != "") {
-                _scriptComb += _params;
-            }
             DbParameter[] _dbParameters = { };
+            if (_params != "") {
+                _scriptComb = "SELECT * FROM (" + _scriptComb + ") AS tbl" + _db.ConstructSQLQueryWhereClause(DictionaryData.Instance.GetWhereClauseByString(_params), ref _dbParameters);
+            }
             DbParameter[] _references = { };
             DbAccess _dbAccess = new SoldeVex.PriveBex.Data.Access.DbAccess(_Settings.DatabaseType, _Settings.Server, _Settings.Database, _Settings.User, _Settings.Password);
             _query.Append(_scriptComb);
@@ -475,6 +475,10 @@ namespace SoldeVex.PriveBex.Implementation.Data.Element
                 });              
 
                 var _empStat = _db.GetData("PHRPA0015", _WhereClause).FirstOrDefault();
+                if (_empStat == null)
+                {
+                    return _PDSData;
+                }
                 _WhereClause.Clear();
 
                 var _mfields = new List<SolreraDataField>();
@@ -545,6 +549,10 @@ namespace SoldeVex.PriveBex.Implementation.Data.Element
                     });
 
                     var _payStat = _db.GetData("PHRPA0002", _WhereClause).FirstOrDefault();
+                    if (_payStat == null)
+                    {
+                        return _PDSData;
+                    }
 
                     var _pyGrp = _payStat["PayrollGroup"].ToString();
 
@@ -558,6 +566,10 @@ namespace SoldeVex.PriveBex.Implementation.Data.Element
                     });
 
                     var _pyGrpCtrl = _db.GetData("PHRPYPGCTRL", _WhereClause).FirstOrDefault();
+                    if (_pyGrpCtrl == null)
+                    {
+                        return _PDSData;
+                    }
 
                     if (!(_date.Substring(0, 6).CompareTo(_pyGrpCtrl["PayrollPeriod"].ToString()) > 0)) {
                         _pyGrpCtrl["RetroDate"] = _date;

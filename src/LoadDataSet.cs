@@ -516,7 +516,7 @@ namespace SoldeVex.PriveBex.Implementation.Data.Element
                 _root.Append("                        ) AS LastActionPIC , ");
                 _root.Append("                        ( SELECT TOP ( 1 ) ");
                 _root.Append("                                    CASE WHEN ( ExecuteDate IS NOT NULL ");
-                _root.Append("                                                OR ExecuteDate <> '' ");
+                _root.Append("                                                AND ExecuteDate <> '' ");
                 _root.Append("                                              ) THEN ExecuteDate ");
                 _root.Append("                                         ELSE InboundDate ");
                 _root.Append("                                    END ");

@@ -212,7 +212,7 @@ namespace SqlServerStandIn
         }
 
         /// <summary>
-        /// Drops the table hint WITH ( NOLOCK ) and the dbo. prefix.
+        /// Drops the table hint WITH ( NOLOCK ) and the dbo. prefix; a #temporary table becomes one of SQLite's temp schema.
         /// </summary>
         private static List<string> DropHints(List<string> tokens)
         {
@@ -225,7 +225,8 @@ namespace SqlServerStandIn
                     i = close;
                     continue;
                 }
-                result.Add(tokens[i].StartsWith("dbo.", StringComparison.OrdinalIgnoreCase) ? tokens[i].Substring(4) : tokens[i]);
+                result.Add(tokens[i].StartsWith("dbo.", StringComparison.OrdinalIgnoreCase) ? tokens[i].Substring(4)
+                    : tokens[i].StartsWith("#") ? "temp." + tokens[i].Substring(1) : tokens[i]);
             }
             return result;
         }

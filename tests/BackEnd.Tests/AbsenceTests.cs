@@ -32,6 +32,7 @@ namespace BackEnd.Tests
 
             Assert.Equal(new[] { "HOL" }, Column(LoadDataSet.Instance.PDSTMDAYTYPE("EmployeeID[=]E1,StartDate[=]20261201"), "DayType"));
             Assert.Equal(new[] { "OFF" }, Column(LoadDataSet.Instance.PDSTMDAYTYPE("EmployeeID[=]E2,StartDate[=]20261202"), "DayType"));
+            Assert.Empty(LoadDataSet.Instance.PDSTMDAYTYPE("EmployeeID[=]E3,StartDate[=]20261202"));
         }
     }
 }

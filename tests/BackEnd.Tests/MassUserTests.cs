@@ -41,6 +41,14 @@ namespace BackEnd.Tests
         }
 
         [Fact]
+        public void AnEmployeeWhoseUserNameIsTakenGetsNoNewUser()
+        {
+            Run("INSERT INTO SUSER (UserName, UserType) VALUES ('E1', 'EMP')");
+
+            Assert.Empty(LoadDataSet.Instance.PDSGENERATEMASSUSERNOUSERTYPE("0003,C1,,EMP,USERGEN,tok"));
+        }
+
+        [Fact]
         public void AuthorizationNeedsARoleGrantedTheAuthorizationObject()
         {
             Assert.Equal("'E1', 'E2', ", new AuthObject().ListEmpIDAuth("USERGEN", "tok").Single()["EmployeeID"]);

@@ -27,10 +27,14 @@ namespace BackEnd.Tests
             Assert.Equal(new[] { "E2" }, Column(LoadDataSet.Instance.PDSAUTHEMPMOV("EmpID[=]S1,LOOKEmployeeID[=]E2"), "LOOKEmployeeID"));
             Assert.Equal(new[] { "Ann" }, Column(LoadDataSet.Instance.PDSPAMD1("EmployeeID[=]E1"), "Name"));
             Assert.Equal(new[] { "Active" }, Column(LoadDataSet.Instance.PDSPAEMPIDCARD("WizardFunction[=]EMPI,BirthDate[=]19900315,IDCard[=]ID1"), "Status"));
+            Run(@"INSERT INTO PHRRC0001 (EmployeeID, BirthDate, IDCard) VALUES ('A1', '19900315', 'ID1');
+                  INSERT INTO PHRRC0002 (EmployeeID, StartDate, EndDate, CompanyID) VALUES ('A1', '20000101', '99991231', 'C1')");
+            Assert.Equal(new[] { "Applicant", "Employee" }, Column(LoadDataSet.Instance.PDSPAEMPIDCARD("WizardFunction[=]APPI,BirthDate[=]19900315,IDCard[=]ID1"), "Type"));
 
             Run(@"INSERT INTO SDATATABLE (TableName, StoreTable) VALUES ('COMPANY', 'DS1'); INSERT INTO SDATASOURCE (DataSourceName, TableName) VALUES ('DS1', 'PCMEPCOMPID');
                   INSERT INTO SDATATABLEFIELD (TableName, FieldName, ValueField, DisplayValue) VALUES ('PCMEPCOMPID', 'CompanyID', '1', '0'), ('PCMEPCOMPID', 'CompanyDescription', '0', '1')");
             Assert.Equal(new[] { "Head office" }, Column(LoadDataSet.Instance.PDSCMTABLE("COMPANY,C1,Company"), "Company"));
+            Assert.Empty(LoadDataSet.Instance.PDSCMTABLE("COMPANY,C9,Company"));
         }
 
         [Fact]

@@ -26,6 +26,7 @@ namespace BackEnd.Tests
 
             Assert.Equal(new[] { "Degree" }, Column(LoadDataSet.Instance.GetAllJobReq("J1"), "ObjectDescription"));
             Assert.Equal(new[] { "P1", "P3" }, Column(LoadDataSet.Instance.GetAllJobTitle(""), "PositionID"));
+            Assert.Equal(new[] { "P3" }, Column(LoadDataSet.Instance.GetAllJobTitle("JobID[=]J2"), "PositionID"));
             var application = LoadDataSet.Instance.PDSRC002("EmployeeID[=]A1");
             Assert.Equal(new[] { "05/03/2026" }, Column(application, "StartDate"));
             Assert.Equal(new[] { "Interview" }, Column(application, "ApplicantStatus"));

@@ -52,11 +52,14 @@ namespace BackEnd.Tests
             Assert.Equal(new[] { "I2", "I3", "M1" }, Column(saved, "ItemID"));
             Assert.All(saved, row => Assert.Equal(new object[] { "FG1", "ann", 14 }, new[] { row["MaterialID"], row["CreateBy"], row["CreateDate"].ToString().Length }));
             Assert.Empty(Query("SELECT name FROM sqlite_master WHERE name = 'tmpBOM'"));
+            Run("CREATE TABLE tmpBOM (BackerID VARCHAR(100))");
+            Assert.Equal(3, LoadDataSet.Instance.PDSGENBOM("B1,CO1,RP1,EF1,ann,FG1").Count);
+            Assert.Equal(3, Query("SELECT * FROM PMDMAT0006").Count);
 
             var lines = saved.Where(row => (string)row["ItemID"] == "M1")
                 .Select(row => new Dictionary<string, object>(row) { ["QuantityProd"] = 12, ["QuantityDoc"] = 6, ["Currency"] = "IDR", ["ItemType"] = "01" }).ToList();
             var split = LoadDataSet.Instance.SPLITBOMPROD(lines);
-            Assert.Equal(new[] { "WH2:10:30:IDR", "WH1:2:30:IDR" }, split.Select(row => row["Warehouse"] + ":" + row["Quantity"] + ":" + row["PriceAmount"] + ":" + row["Currency"]));
+            Assert.Equal(new[] { "WH2:10:25:IDR", "WH1:2:5:IDR" }, split.Select(row => row["Warehouse"] + ":" + row["Quantity"] + ":" + row["PriceAmount"] + ":" + row["Currency"]));
         }
     }
 }

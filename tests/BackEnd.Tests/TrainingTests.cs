@@ -74,5 +74,15 @@ namespace BackEnd.Tests
             Assert.Equal("Failed", result["HasiliUjian"]);
             Assert.Equal(new[] { "02" }, Column(Query("SELECT Status FROM PHROM0036"), "Status"));
         }
+
+        [Fact]
+        public void AnExamWithoutAnOpenTimerIsStillRecorded()
+        {
+            Run("UPDATE PHRTRTIMER SET Status = 'F'");
+            LoadDataSet.Instance.PDSELERCHECKANS("B,1,Q1,Q,C1,2,ann,EV1");
+
+            Assert.Equal("Pass", LoadDataSet.Instance.PDSPELERCALRES(Exam).Single()["HasiliUjian"]);
+            Assert.Equal(new[] { "01" }, Column(Query("SELECT Status FROM PHROM0036"), "Status"));
+        }
     }
 }

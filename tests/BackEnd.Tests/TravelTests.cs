@@ -35,5 +35,16 @@ namespace BackEnd.Tests
             Assert.Equal(new[] { "500" }, Column(LoadDataSet.Instance.PDSTVTOACCOM(employee + ",IDR"), "Amount"));
             Assert.Equal(new[] { "G3" }, Column(LoadDataSet.Instance.GetEmployeeGradeClass(employee), "PayrollGrade"));
         }
+
+        [Fact]
+        public void AnEmployeeWithoutATravelGradeOnTheDateHasNoEntitlements()
+        {
+            string employee = "E9," + Today + ",DOM";
+
+            Assert.Empty(LoadDataSet.Instance.PDSTVDEFAULT(employee));
+            Assert.Empty(LoadDataSet.Instance.PDSTVTOROUTE(employee + ",IDR"));
+            Assert.Empty(LoadDataSet.Instance.PDSTVTOACCOM(employee + ",IDR"));
+            Assert.Empty(LoadDataSet.Instance.PDSTVCOSTTYPE(employee));
+        }
     }
 }
