@@ -464,15 +464,5 @@ namespace SoldeVex.PriveBex.Implementation.Data.Element
             return data3;
         }
         #endregion
-
-        /// <summary>
-        /// Doubles single quotes so a value can be placed inside an SQL string literal
-        /// </summary>
-        /// <param name="value"></param>
-        /// <returns></returns>
-        private static string EscapeSqlValue(string value)
-        {
-            return value == null ? value : value.Replace("'", "''");
-        }
     }
 }

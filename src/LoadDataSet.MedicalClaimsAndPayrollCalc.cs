@@ -18,16 +18,11 @@ namespace SoldeVex.PriveBex.Implementation.Data.Element
 {
     public partial class LoadDataSet
     {
-        private static string EscapeSqlLiteral(object value)
-        {
-            return value == null ? string.Empty : value.ToString().Replace("'", "''");
-        }
-
         private static string[] EscapeSqlLiterals(string[] values)
         {
             for (int index = 0; index < values.Length; index++)
             {
-                values[index] = EscapeSqlLiteral(values[index]);
+                values[index] = EscapeSqlValue(values[index]);
             }
             return values;
         }
@@ -85,12 +80,12 @@ namespace SoldeVex.PriveBex.Implementation.Data.Element
                 string strSQLBaseMedicalCoverage = @"SELECT  *
         FROM    dbo.PHRBNMEDTREATCOVER AS p WITH ( NOLOCK )
         WHERE   ( p.CompanyID = '*'
-                  OR p.CompanyID = '" + EscapeSqlLiteral(BasePayrollResult["CompanyID"]) + @"'
+                  OR p.CompanyID = '" + EscapeSqlValue(BasePayrollResult["CompanyID"]) + @"'
                 )
-                AND (p.PayArea='*' OR p.PayArea='" + EscapeSqlLiteral(BasePayrollResult["PayrollArea"]) + @"')
-                AND (p.PayType ='*' OR p.PayType ='" + EscapeSqlLiteral(BasePayrollResult["PayrollType"]) + @"')
-                AND (p.PayClass='*' OR p.PayClass='" + EscapeSqlLiteral(BasePayrollResult["PayrollClass"]) + @"')
-                AND (p.PayGrade='*' OR p.PayGrade='" + EscapeSqlLiteral(BasePayrollResult["PayrollGrade"]) + @"')
+                AND (p.PayArea='*' OR p.PayArea='" + EscapeSqlValue(BasePayrollResult["PayrollArea"]) + @"')
+                AND (p.PayType ='*' OR p.PayType ='" + EscapeSqlValue(BasePayrollResult["PayrollType"]) + @"')
+                AND (p.PayClass='*' OR p.PayClass='" + EscapeSqlValue(BasePayrollResult["PayrollClass"]) + @"')
+                AND (p.PayGrade='*' OR p.PayGrade='" + EscapeSqlValue(BasePayrollResult["PayrollGrade"]) + @"')
                 AND (p.TreatmentType IN ('" + tempParams[2] + @"'))";
 
                 var queryResult = database.GetDataDictionaryByQuery(strSQLBaseMedicalCoverage, out sqlExecuteResult);
@@ -104,11 +99,11 @@ namespace SoldeVex.PriveBex.Implementation.Data.Element
 
                         if (tempRow == 0)
                         {
-                            MedicalFamilyWhereCluase = "'" + EscapeSqlLiteral(d["MedicalFamily"]) + "'";
+                            MedicalFamilyWhereCluase = "'" + EscapeSqlValue(d["MedicalFamily"]) + "'";
                         }
                         else
                         {
-                            MedicalFamilyWhereCluase += ",'" + EscapeSqlLiteral(d["MedicalFamily"]) + "'";
+                            MedicalFamilyWhereCluase += ",'" + EscapeSqlValue(d["MedicalFamily"]) + "'";
                         }
                         tempRow++;
 
@@ -252,12 +247,12 @@ namespace SoldeVex.PriveBex.Implementation.Data.Element
                 string strSQLBaseMedicalCoverage = @"SELECT  *
         FROM    dbo.PHRBNMEDTREATCOVER AS p WITH ( NOLOCK )
         WHERE   ( p.CompanyID = '*'
-                  OR p.CompanyID = '" + EscapeSqlLiteral(BasePayrollResult["CompanyID"]) + @"'
+                  OR p.CompanyID = '" + EscapeSqlValue(BasePayrollResult["CompanyID"]) + @"'
                 )
-                AND (p.PayArea='*' OR p.PayArea='" + EscapeSqlLiteral(BasePayrollResult["PayrollArea"]) + @"')
-                AND (p.PayType ='*' OR p.PayType ='" + EscapeSqlLiteral(BasePayrollResult["PayrollType"]) + @"')
-                AND (p.PayClass='*' OR p.PayClass='" + EscapeSqlLiteral(BasePayrollResult["PayrollClass"]) + @"')
-                AND (p.PayGrade='*' OR p.PayGrade='" + EscapeSqlLiteral(BasePayrollResult["PayrollGrade"]) + @"')
+                AND (p.PayArea='*' OR p.PayArea='" + EscapeSqlValue(BasePayrollResult["PayrollArea"]) + @"')
+                AND (p.PayType ='*' OR p.PayType ='" + EscapeSqlValue(BasePayrollResult["PayrollType"]) + @"')
+                AND (p.PayClass='*' OR p.PayClass='" + EscapeSqlValue(BasePayrollResult["PayrollClass"]) + @"')
+                AND (p.PayGrade='*' OR p.PayGrade='" + EscapeSqlValue(BasePayrollResult["PayrollGrade"]) + @"')
                 AND (p.TreatmentType IN ('" + tempParams[2] + @"'))
                AND (p.MedicalFamily IN ('" + tempParams[3] + @"'))";
 
@@ -272,11 +267,11 @@ namespace SoldeVex.PriveBex.Implementation.Data.Element
 
                         if (tempRow == 0)
                         {
-                            strSqlWhereClause = "'" + EscapeSqlLiteral(d["CostType"]) + "'";
+                            strSqlWhereClause = "'" + EscapeSqlValue(d["CostType"]) + "'";
                         }
                         else
                         {
-                            strSqlWhereClause += ",'" + EscapeSqlLiteral(d["CostType"]) + "'";
+                            strSqlWhereClause += ",'" + EscapeSqlValue(d["CostType"]) + "'";
                         }
                         tempRow++;
                     }
@@ -367,12 +362,12 @@ namespace SoldeVex.PriveBex.Implementation.Data.Element
             string strSQLBaseMedicalCoverage = @"SELECT  *
         FROM    dbo.PHRBNMEDTREATCOVER AS p WITH ( NOLOCK )
         WHERE   ( p.CompanyID = '*'
-                  OR p.CompanyID = '" + EscapeSqlLiteral(BasePayrollResult["CompanyID"]) + @"'
+                  OR p.CompanyID = '" + EscapeSqlValue(BasePayrollResult["CompanyID"]) + @"'
                 )
-                AND (p.PayArea='*' OR p.PayArea='" + EscapeSqlLiteral(BasePayrollResult["PayrollArea"]) + @"')
-                AND (p.PayType ='*' OR p.PayType ='" + EscapeSqlLiteral(BasePayrollResult["PayrollType"]) + @"')
-                AND (p.PayClass='*' OR p.PayClass='" + EscapeSqlLiteral(BasePayrollResult["PayrollClass"]) + @"')
-                AND (p.PayGrade='*' OR p.PayGrade='" + EscapeSqlLiteral(BasePayrollResult["PayrollGrade"]) + @"')
+                AND (p.PayArea='*' OR p.PayArea='" + EscapeSqlValue(BasePayrollResult["PayrollArea"]) + @"')
+                AND (p.PayType ='*' OR p.PayType ='" + EscapeSqlValue(BasePayrollResult["PayrollType"]) + @"')
+                AND (p.PayClass='*' OR p.PayClass='" + EscapeSqlValue(BasePayrollResult["PayrollClass"]) + @"')
+                AND (p.PayGrade='*' OR p.PayGrade='" + EscapeSqlValue(BasePayrollResult["PayrollGrade"]) + @"')
                 AND (p.TreatmentType IN ('" + tempParams[2] + @"'))
                AND (p.MedicalFamily IN ('" + tempParams[3] + @"'))";
 

@@ -17,11 +17,6 @@ namespace SoldeVex.PriveBex.Implementation.Data.Element
     public partial class LoadDataSet
     {
 
-        private static string SqlEscape(string value)
-        {
-            return value == null ? value : value.Replace("'", "''");
-        }
-
         public List<Dictionary<string, object>> PDSPA0020(string _params)
         {
             List<Dictionary<string, object>> PA00 = new List<Dictionary<string, object>>();
@@ -159,7 +154,7 @@ namespace SoldeVex.PriveBex.Implementation.Data.Element
  
             IDatabase db = DatabaseFactory.Create();
             string lastSQLExecuted = string.Empty;
-            string query = "EXEC dbo.RptSPTbulan @CompanyID = '" + SqlEscape(CompanyID) + "', @Period = '" + SqlEscape(PayPeriod) + "', @PayrollGroup = '" + SqlEscape(PayrollGroup) + "', @EmployeeArea = '" + SqlEscape(AreaCode) + "', @EmployeeOffice = '" + SqlEscape(OfficeCode) + "'";
+            string query = "EXEC dbo.RptSPTbulan @CompanyID = '" + EscapeSqlValue(CompanyID) + "', @Period = '" + EscapeSqlValue(PayPeriod) + "', @PayrollGroup = '" + EscapeSqlValue(PayrollGroup) + "', @EmployeeArea = '" + EscapeSqlValue(AreaCode) + "', @EmployeeOffice = '" + EscapeSqlValue(OfficeCode) + "'";
             IEnumerable<Dictionary<string, object>> listWorkFlowStep = db.GetDataDictionaryByQuery(query, out lastSQLExecuted);
             if (listWorkFlowStep.Count() > 0)
             {
@@ -222,7 +217,7 @@ namespace SoldeVex.PriveBex.Implementation.Data.Element
 
             IDatabase db = DatabaseFactory.Create();
             string lastSQLExecuted = string.Empty;
-            string query = "EXEC dbo.RptSPTahun @CompanyID = '" + SqlEscape(CompanyID) + "', @Year = '" + SqlEscape(Year) + "', @TaxOffice = '" + SqlEscape(TaxOffice) + "', @EmployeeStatus = '" + SqlEscape(EmployeeStatus) + "', @PayrollGroup = '" + SqlEscape(PayrollGroup) + "',@EmployeeIDFrom = '" + SqlEscape(EmployeeIDFrom) + "',@EmployeeIDTo = '" + SqlEscape(EmployeeIDTo) + "'";
+            string query = "EXEC dbo.RptSPTahun @CompanyID = '" + EscapeSqlValue(CompanyID) + "', @Year = '" + EscapeSqlValue(Year) + "', @TaxOffice = '" + EscapeSqlValue(TaxOffice) + "', @EmployeeStatus = '" + EscapeSqlValue(EmployeeStatus) + "', @PayrollGroup = '" + EscapeSqlValue(PayrollGroup) + "',@EmployeeIDFrom = '" + EscapeSqlValue(EmployeeIDFrom) + "',@EmployeeIDTo = '" + EscapeSqlValue(EmployeeIDTo) + "'";
             IEnumerable<Dictionary<string, object>> listWorkFlowStep = db.GetDataDictionaryByQuery(query, out lastSQLExecuted);
             if (listWorkFlowStep.Count() > 0)
             {
@@ -245,7 +240,7 @@ namespace SoldeVex.PriveBex.Implementation.Data.Element
             string key = param[2];
             string fieldkeyname = "";
             string tableuse = tablename;
-            string sqlbantu = " SELECT  ss.TableName,st.TableType  FROM    dbo.SDATATABLE AS st  INNER JOIN dbo.SDATASOURCE AS ss ON st.StoreTable = ss.DataSourceName  WHERE st.TableName='"+SqlEscape(tablename)+"'";
+            string sqlbantu = " SELECT  ss.TableName,st.TableType  FROM    dbo.SDATATABLE AS st  INNER JOIN dbo.SDATASOURCE AS ss ON st.StoreTable = ss.DataSourceName  WHERE st.TableName='"+EscapeSqlValue(tablename)+"'";
 
             IEnumerable<Dictionary<string, object>> realtable = db.GetDataDictionaryByQuery(sqlbantu.ToString(), out lastSQLExecuted);
             if (realtable.Count() > 0)
@@ -332,8 +327,8 @@ namespace SoldeVex.PriveBex.Implementation.Data.Element
                           " LEFT JOIN dbo.PHRRCAPPSTAT AS b ON b.ApplicantStatus = a.ApplicantStatus" +
                       " LEFT JOIN dbo.PCMEPCOMPID AS c ON c.CompanyID = a.CompanyID" +
                       " WHERE EmployeeID IN (SELECT  EmployeeID FROM dbo.PHRRC0001 " +
-                      " WHERE BirthDate = '" + SqlEscape(midbirthday) + "' " +
-                      " AND IDCard = '" + SqlEscape(midIDCard) + "') " +
+                      " WHERE BirthDate = '" + EscapeSqlValue(midbirthday) + "' " +
+                      " AND IDCard = '" + EscapeSqlValue(midIDCard) + "') " +
                       " AND a.StartDate <= '" + now + "' " +
                       " AND a.EndDate >= '" + now + "'";
 
@@ -347,7 +342,7 @@ namespace SoldeVex.PriveBex.Implementation.Data.Element
                 " LEFT JOIN dbo.PCMEPMOVR AS c ON c.MovementReason = a.MovementReason " +
                 " LEFT JOIN dbo.PCMEPCOMPID AS d ON d.CompanyID = a.CompanyID" +
                 " WHERE   EmployeeID IN ( SELECT  EmployeeID FROM dbo.PHRPA0001 " +
-                " WHERE   BirthDate = '" + SqlEscape(midbirthday) + "' AND IDCard = '" + SqlEscape(midIDCard) + "') " +
+                " WHERE   BirthDate = '" + EscapeSqlValue(midbirthday) + "' AND IDCard = '" + EscapeSqlValue(midIDCard) + "') " +
                 " AND a.StartDate <= '" + now + "' AND a.EndDate >= '" + now + "'";
                 IEnumerable<Dictionary<string, object>> assemployexsist = db.GetDataDictionaryByQuery(EMPsql, out lastSQLExecuted);
                 result = applicant;
@@ -362,7 +357,7 @@ namespace SoldeVex.PriveBex.Implementation.Data.Element
                           " LEFT JOIN dbo.PCMEPMOVR AS c ON c.MovementReason = a.MovementReason " +
                           " LEFT JOIN dbo.PCMEPCOMPID AS d ON d.CompanyID = a.CompanyID" +
                           " WHERE   EmployeeID IN ( SELECT  EmployeeID FROM dbo.PHRPA0001 " +
-                          " WHERE   BirthDate = '" + SqlEscape(midbirthday) + "' AND IDCard = '" + SqlEscape(midIDCard) + "') " +
+                          " WHERE   BirthDate = '" + EscapeSqlValue(midbirthday) + "' AND IDCard = '" + EscapeSqlValue(midIDCard) + "') " +
                           " AND a.StartDate <= '" + now + "' AND a.EndDate >= '" + now + "'";
                 IEnumerable<Dictionary<string, object>> assemployexsist = db.GetDataDictionaryByQuery(sql, out lastSQLExecuted);
 
@@ -420,9 +415,9 @@ namespace SoldeVex.PriveBex.Implementation.Data.Element
 
             string now = DateConverter.Instance.DatetimeToDateStrDB8(DateTime.Now);            
             string subquery = 
-            " DECLARE @empid VARCHAR(8) ='" + SqlEscape(sysempid) + "'" +
-            " DECLARE @LOOKEmployeeID VARCHAR(8) ='" + SqlEscape(empid) + "'" +
-            " DECLARE @LOOKFullName VARCHAR(MAX) ='" + SqlEscape(fullName) + "'" +
+            " DECLARE @empid VARCHAR(8) ='" + EscapeSqlValue(sysempid) + "'" +
+            " DECLARE @LOOKEmployeeID VARCHAR(8) ='" + EscapeSqlValue(empid) + "'" +
+            " DECLARE @LOOKFullName VARCHAR(MAX) ='" + EscapeSqlValue(fullName) + "'" +
             " DECLARE @temp TABLE" +
             "     (" +
             "      empid VARCHAR(8) , " +

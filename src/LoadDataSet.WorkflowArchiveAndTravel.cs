@@ -97,8 +97,8 @@ namespace SoldeVex.PriveBex.Implementation.Data.Element
                 grouprole.Add(group["RoleID"].ToString());
             }
             var position = oWorkFlowInbox.GetPositionOfEmp(loginUser.emp_id);
-            string empIdValue = SqlText(loginUser.emp_id);
-            string positionValue = SqlText(position);
+            string empIdValue = EscapeSqlValue(loginUser.emp_id);
+            string positionValue = EscapeSqlValue(position);
             //start checking user
 
             if (ResultType == "1")
@@ -146,7 +146,7 @@ namespace SoldeVex.PriveBex.Implementation.Data.Element
                 {
                     if (!string.IsNullOrWhiteSpace(gr))
                     {
-                        sb.AppendFormat(" OR runapv.Groups = '{0}' ", SqlText(gr));
+                        sb.AppendFormat(" OR runapv.Groups = '{0}' ", EscapeSqlValue(gr));
                     }
                 }
                 sb.Append("            ) ");
@@ -176,7 +176,7 @@ namespace SoldeVex.PriveBex.Implementation.Data.Element
                 {
                     if (!string.IsNullOrWhiteSpace(gr))
                     {
-                        sb.AppendFormat(" OR runapv.Groups = '{0}' ", SqlText(gr));
+                        sb.AppendFormat(" OR runapv.Groups = '{0}' ", EscapeSqlValue(gr));
                     }
                 }
                 sb.Append("                    ) ");
@@ -323,11 +323,11 @@ namespace SoldeVex.PriveBex.Implementation.Data.Element
                 {
                     if (i == 0)
                     {
-                        costtype = "'" + SqlText(lx["CostType"].ToString()) + "'";
+                        costtype = "'" + EscapeSqlValue(lx["CostType"].ToString()) + "'";
                     }
                     else
                     {
-                        costtype = costtype + ",'" + SqlText(lx["CostType"].ToString()) + "'";
+                        costtype = costtype + ",'" + EscapeSqlValue(lx["CostType"].ToString()) + "'";
                     }
                     i++;
                 }
@@ -409,13 +409,13 @@ namespace SoldeVex.PriveBex.Implementation.Data.Element
             string query = " SELECT  *" +
                            "       FROM    PHRTVTOEMP " +
                            "       WHERE   ( PayrollClass = '*' " +
-                           "                 OR PayrollClass = '" + SqlText(employeeGrade["PayrollClass"].ToString()) + "'" +
+                           "                 OR PayrollClass = '" + EscapeSqlValue(employeeGrade["PayrollClass"].ToString()) + "'" +
                            "               ) " +
                            "               AND ( PayrollGrade = '*' " +
-                           "                     OR PayrollGrade = '" + SqlText(employeeGrade["PayrollGrade"].ToString()) + "'" +
+                           "                     OR PayrollGrade = '" + EscapeSqlValue(employeeGrade["PayrollGrade"].ToString()) + "'" +
                            "                   ) " +
                            "                AND ( CompanyID = '*' " +
-                           "                     OR CompanyID = '" + SqlText(employeeGrade["CompanyID"].ToString()) + "'" +
+                           "                     OR CompanyID = '" + EscapeSqlValue(employeeGrade["CompanyID"].ToString()) + "'" +
                            "                   ) " +
                            "                   AND StartDate <= '" + datasplit[1] + "' " +
                            "                   AND EndDate >= '" + datasplit[1] + "'";
@@ -491,11 +491,11 @@ namespace SoldeVex.PriveBex.Implementation.Data.Element
 
             string query = " SELECT  *" +
                          "        FROM    dbo.phrtvtoroute WITH ( NOLOCK )" +
-                         "        WHERE   (CompanyID = '" + SqlText(employeeGradeclass["CompanyID"].ToString()) + "' OR CompanyID='*')" +
+                         "        WHERE   (CompanyID = '" + EscapeSqlValue(employeeGradeclass["CompanyID"].ToString()) + "' OR CompanyID='*')" +
                          "                AND( Currency = '" + datasplit[3] + "')" +
                          "                AND( TravelType = '" + datasplit[2] + "' OR TravelType='*')" +
-                         "                AND( TravelGrade  = '" + SqlText(employeeGradeclass["TravelGrade"].ToString()) + "' OR TravelGrade='*')" +
-                         "                AND( TravelClass ='" + SqlText(employeeGradeclass["TravelClass"].ToString()) + "' OR TravelClass='*')" +
+                         "                AND( TravelGrade  = '" + EscapeSqlValue(employeeGradeclass["TravelGrade"].ToString()) + "' OR TravelGrade='*')" +
+                         "                AND( TravelClass ='" + EscapeSqlValue(employeeGradeclass["TravelClass"].ToString()) + "' OR TravelClass='*')" +
                          "                AND StartDate <= '" + datasplit[1] + "'" +
                          "                AND EndDate >= '" + datasplit[1] + "'";
 
@@ -531,11 +531,11 @@ namespace SoldeVex.PriveBex.Implementation.Data.Element
 
             string query = " SELECT  *" +
                           "        FROM    dbo.PHRTVTOACCOM WITH ( NOLOCK )" +
-                          "       WHERE   (CompanyID = '" + SqlText(employeeGradeclass["CompanyID"].ToString()) + "' OR CompanyID='*')" +
+                          "       WHERE   (CompanyID = '" + EscapeSqlValue(employeeGradeclass["CompanyID"].ToString()) + "' OR CompanyID='*')" +
                           "                AND( Currency = '" + datasplit[3] + "')" +
                           "                AND( TravelType = '" + datasplit[2] + "' OR TravelType='*')" +
-                          "                AND( TravelGrade  = '" + SqlText(employeeGradeclass["TravelGrade"].ToString()) + "' OR TravelGrade='*')" +
-                          "                AND( TravelClass ='" + SqlText(employeeGradeclass["TravelClass"].ToString()) + "' OR TravelClass='*')" +
+                          "                AND( TravelGrade  = '" + EscapeSqlValue(employeeGradeclass["TravelGrade"].ToString()) + "' OR TravelGrade='*')" +
+                          "                AND( TravelClass ='" + EscapeSqlValue(employeeGradeclass["TravelClass"].ToString()) + "' OR TravelClass='*')" +
                           "                AND StartDate <= '" + datasplit[1] + "'" +
                           "                AND EndDate >= '" + datasplit[1] + "'";
 
@@ -551,10 +551,6 @@ namespace SoldeVex.PriveBex.Implementation.Data.Element
             return result;
         }
 
-        private static string SqlText(object value)
-        {
-            return Convert.ToString(value).Replace("'", "''");
-        }
 
 
 

@@ -28,11 +28,6 @@ namespace SoldeVex.PriveBex.Implementation.Data.Element
             }
         }
 
-        private static string EscapeSql(string value)
-        {
-            return value == null ? null : value.Replace("'", "''");
-        }
-
         public List<Dictionary<string, object>> PDSTMABSENTYPE(string _params)
         {
             IDatabase DB = DatabaseFactory.Create();
@@ -54,7 +49,7 @@ namespace SoldeVex.PriveBex.Implementation.Data.Element
                                                                                  AND b.EndDate >= '{1}' )
                                              AND a.StartDate <= '{1}'
                                              AND a.EndDate >= '{1}' "
-                                             , EscapeSql(_params)
+                                             , EscapeSqlValue(_params)
                                              , Datenow
                                              );
 
@@ -114,7 +109,7 @@ namespace SoldeVex.PriveBex.Implementation.Data.Element
                                           AND MedicalFamilyCode = @fam_type
                                           AND '{1}' BETWEEN StartDate
                                                     AND     EndDate
-                        OR MedicalFamilyCode = ''", EscapeSql(_params), Datenow);
+                        OR MedicalFamilyCode = ''", EscapeSqlValue(_params), Datenow);
 
             var data = DB.GetDataDictionaryByQuery(_query.ToString(), out exception);
             if (data.Count() > 0)
@@ -134,7 +129,7 @@ namespace SoldeVex.PriveBex.Implementation.Data.Element
             string _filtertyp = "";
              if(_params != "")
             {
-                _filtertyp = " AND DT.RelationshipObject = '" + EscapeSql(_params) + "' ";
+                _filtertyp = " AND DT.RelationshipObject = '" + EscapeSqlValue(_params) + "' ";
             }
 
 
@@ -168,7 +163,7 @@ namespace SoldeVex.PriveBex.Implementation.Data.Element
             string _filtertyp = "";
             if (_params != "")
             {
-                _filtertyp = " AND DE.RelationshipObject = '" + EscapeSql(_params) + "' ";
+                _filtertyp = " AND DE.RelationshipObject = '" + EscapeSqlValue(_params) + "' ";
             }
 
             string _query = string.Format(
@@ -225,7 +220,7 @@ namespace SoldeVex.PriveBex.Implementation.Data.Element
                                                         ON md17.AbsenceQuotaType = tabsence.AbsenceQuotaType
                                                             AND md17.EmployeeID = '{0}'
                                                             AND md17.StartDeduction <= '" + Datenow + "' AND md17.EndDeduction >= '" + Datenow + @"'
-                                            WHERE   tabsence.quotadeduction = 'Y' ", EscapeSql(_params), Datenow
+                                            WHERE   tabsence.quotadeduction = 'Y' ", EscapeSqlValue(_params), Datenow
                                              );
 
             var data = DB.GetDataDictionaryByQuery(_query.ToString(), out exception);
@@ -289,7 +284,7 @@ namespace SoldeVex.PriveBex.Implementation.Data.Element
               WHERE  StartDate <= '{0}'
                      AND EndDate >= '{0}'
                      AND PIC1 = '{1}' OR PIC2 = '{1}' OR PIC3 = '{1}' OR PIC4 = '{1}' OR UserName = '{1}'
-               ORDER BY DateOfTask ASC ", Datenow, EscapeSql(_params));
+               ORDER BY DateOfTask ASC ", Datenow, EscapeSqlValue(_params));
 
             var data = DB.GetDataDictionaryByQuery(_query.ToString(), out exception);
             if (data.Count() > 0)
