@@ -28,11 +28,6 @@ namespace SoldeVex.PriveBex.Implementation.Data.Element
     {
             List<Dictionary<string, object>> dictData = new List<Dictionary<string, object>>();
             var Data = DatabaseFactory.Create();
-            DataConfigSection dataConfigSection = ConfigurationManager.GetSection("SolreraDataAccess") as DataConfigSection;
-            DbAccess dbAccess = new DbAccess(dataConfigSection.DatabaseType, dataConfigSection.Server, dataConfigSection.Database, dataConfigSection.User, dataConfigSection.Password);
-            DbParameter[] dbCommandArgs = { };
-            DbParameter[] dbArgs = { };
-            StringBuilder queryString = new StringBuilder();
             String _tablename = "";
             String[] parameter = _params.Split(',');
             string stStartDate = EscapeSqlValue(parameter[0]);
@@ -154,30 +149,13 @@ namespace SoldeVex.PriveBex.Implementation.Data.Element
             List<Dictionary<string, object>> dictData = new List<Dictionary<string, object>>();
 
             var Data = DatabaseFactory.Create();
-            List<WhereClause> args = new List<WhereClause>();
-            string nolock = " WITH (nolock)";
 
-            DataConfigSection dataConfigSection = ConfigurationManager.GetSection("SolreraDataAccess") as DataConfigSection;
-            string databaseType = dataConfigSection.DatabaseType.ToString();
-            if (databaseType != "SQLServer")
-            {
-                nolock = "";
-            }
-
-            String tablename = String.Empty;
-
-            StringBuilder queryString = new StringBuilder();
-            string curdate = DateConverter.Instance.DatetimeToDateStrDB8(DateTime.Now);
             string sql = string.Format(@"SELECT  Color ,
              b.OrganizationLevelDesc
     FROM    dbo.PHROMCHARTCOLOR AS a
             JOIN PHROMORGLVL AS b ON a.OrganizationLevel = b.OrganizationLevel
     WHERE   Template = '{0}'
     ORDER BY a.OrganizationLevel", EscapeSqlValue(_params));
-
-    DbParameter[] dbCommandArgs = { };
-    DbParameter[] dbArgs = { };
-    DbAccess dbAccess = new DbAccess(dataConfigSection.DatabaseType, dataConfigSection.Server, dataConfigSection.Database, dataConfigSection.User, dataConfigSection.Password);
 
     string _tablename = "";
     var reader = Data.GetDataDictionaryByQuery(sql, ref _tablename);

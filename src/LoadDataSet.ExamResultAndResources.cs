@@ -104,7 +104,6 @@ namespace SoldeVex.PriveBex.Implementation.Data.Element
                 var _dataTimerRequest = _dataTimerRequests.Where(x => x["Status"].ToString() != "F");
                 var _TimerRequest = _dataTimerRequest.FirstOrDefault();
 
-                Dictionary<string, object> _datatimer = _TimerRequest;
                 if (_TimerRequest != null)
                 {
                     whereClauses.Add(new WhereClause { FieldName = "ID", Operator = WhereClauseOperator.Equal, TargetValue = _TimerRequest["ID"].ToString() });
@@ -227,7 +226,7 @@ namespace SoldeVex.PriveBex.Implementation.Data.Element
                             }
                         }
                         var _dtTablePHROM0036 = new SolreraDataTable(database, "PHROM0036");
-                        var _fieldStructure = _dtTablePHROM0036.FieldStructure = database.GetTableStructure("PHROM0036").ToList();
+                        _dtTablePHROM0036.FieldStructure = database.GetTableStructure("PHROM0036").ToList();
                         var _updateDtRows1 = new List<Dictionary<string, object>>();
                         _updateDtRows1.Add(_dataTraineEventEmployee);
                         _dtTablePHROM0036.UpdateDataRows = _updateDtRows1.ToList();
@@ -244,14 +243,11 @@ namespace SoldeVex.PriveBex.Implementation.Data.Element
         {
             IDatabase database = DatabaseFactory.Create();
             String _error = "";
-            String sInnerQry = string.Empty;
 
             StringBuilder _sqlQryStrng = new StringBuilder();
 
             DataConfigSection configsection = ConfigurationManager.GetSection("SolreraDataAccess") as DataConfigSection;
             DbAccess dbAccess = new DbAccess(configsection.DatabaseType, configsection.Server, configsection.Database, configsection.User, configsection.Password);
-
-            var _currDate = DateConverter.Instance.DatetimeToDateStrDB8(System.DateTime.Now);
 
             var _dbparamsi = new DbParameter[] { };
             var _dbparamso = new DbParameter[] { };
@@ -282,14 +278,11 @@ namespace SoldeVex.PriveBex.Implementation.Data.Element
         {
             IDatabase database = DatabaseFactory.Create();
             String _error = "";
-            String sInnerQry = string.Empty;
 
             StringBuilder _sqlQryStrng = new StringBuilder();
 
             DataConfigSection configsection = ConfigurationManager.GetSection("SolreraDataAccess") as DataConfigSection;
             DbAccess dbAccess = new DbAccess(configsection.DatabaseType, configsection.Server, configsection.Database, configsection.User, configsection.Password);
-
-            var _currDate = DateConverter.Instance.DatetimeToDateStrDB8(System.DateTime.Now);
 
             var _dbparamsi = new DbParameter[] { };
             var _dbparamso = new DbParameter[] { };

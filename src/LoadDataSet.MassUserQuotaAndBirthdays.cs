@@ -269,16 +269,6 @@ namespace SoldeVex.PriveBex.Implementation.Data.Element
             _obj.Add("keyEntity", _keyEnt);
             int TotalAbsenceTaken = 0;
             List<Dictionary<string, object>> dicTotalright = new List<Dictionary<string, object>> ();
-             List<WhereClause> clauses = new List<WhereClause>();
-             DataConfigSection configSection = ConfigurationManager.GetSection("SolreraDataAccess") as DataConfigSection;
-
-             string isWithNoLock = " WITH (nolock)";
-             string dbtype = configSection.DatabaseType.ToString();
-             if (dbtype != "SQLServer")
-             {
-                 isWithNoLock = "";
-             }
-
 
              var strSQLJumlahCuti = string.Format(@"EXEC [dbo].[GetTotalTaken]" +
                         "@EmployeeID = N'" + splitParam[0].ToString().Replace("'", "''") + "'," +
@@ -303,9 +293,6 @@ namespace SoldeVex.PriveBex.Implementation.Data.Element
             List<Dictionary<string, object>> _return = new List<Dictionary<string, object>>();
             IDatabase db = DatabaseFactory.Create();
 
-            DataConfigSection configSection = ConfigurationManager.GetSection("SolreraDataAccess") as DataConfigSection;
-            DbAccess dbAccess = new DbAccess(configSection.DatabaseType, configSection.Server, configSection.Database, configSection.User, configSection.Password);
-            List<WhereClause> clauses = new List<WhereClause>();
             string error = "";
             string[] splitParam = _params.Split(',');
             var strSQLBuilder = "SELECT CostType, Wagetype, IsCountDay, CountDay FROM dbo.PHRTVCOSTYP WHERE CostType = '" + splitParam[0].Replace("'", "''") + "'";
@@ -320,9 +307,6 @@ namespace SoldeVex.PriveBex.Implementation.Data.Element
         #region Scheduler Methods
         public IEnumerable<Dictionary<string, object>> GetEmployeeBirthDays(string _params)
         {
-            IDatabase db;
-            db = DatabaseFactory.Create();
-            List<WhereClause> clauses = new List<WhereClause>();
             string[] splitParam = _params.Split(']');
             string Mounth = splitParam[1];
             if (Mounth.Length == 1)

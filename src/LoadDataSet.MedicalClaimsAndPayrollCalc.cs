@@ -35,22 +35,14 @@ namespace SoldeVex.PriveBex.Implementation.Data.Element
 
             IDatabase database = DatabaseFactory.Create();
 
-            DataConfigSection section = ConfigurationManager.GetSection("SolreraDataAccess") as DataConfigSection;
-            DbAccess dbaccess = new DbAccess(section.DatabaseType, section.Server, section.Database, section.User, section.Password);
 
 
 
-
-
-            List<WhereClause> _params1 = new List<WhereClause>();
 
             string MedicalFamilyWhereCluase = "";
             string sqlExecuteResult = "";
 
             string[] tempParams = EscapeSqlLiterals(_params.Split(','));
-
-            Dictionary<string, object> PM0003 = GetEmployeeGradeClass(_params).FirstOrDefault();
-            Dictionary<string, object> PM0003MD = GetEmployeeGradeClassMD(_params).FirstOrDefault();
 
 
             // ##CompanyID##,##PayArea##,##PayType##,##PayGrade##,##PayClass##,  EmployeeID,EnquiryDate,TreatmentType
@@ -162,8 +154,6 @@ namespace SoldeVex.PriveBex.Implementation.Data.Element
 
             string message = "";
 
-            string queryResult = "";
-
 
             string strSqlWhereClause = @" SELECT FullName AS Name  from (SELECT * FROM dbo.PHRPA0001 WITH (NOLOCK) ) as tbl";
 
@@ -202,22 +192,14 @@ namespace SoldeVex.PriveBex.Implementation.Data.Element
 
             IDatabase database = DatabaseFactory.Create();
 
-            DataConfigSection section = ConfigurationManager.GetSection("SolreraDataAccess") as DataConfigSection;
-            DbAccess dbaccess = new DbAccess(section.DatabaseType, section.Server, section.Database, section.User, section.Password);
 
 
 
-
-
-            List<WhereClause> _params1 = new List<WhereClause>();
 
             string strSqlWhereClause = "";
             string queryResult = "";
 
             string[] tempParams = EscapeSqlLiterals(_params.Split(','));
-
-            Dictionary<string, object> PM0003 = GetEmployeeGradeClass(_params).FirstOrDefault();
-            Dictionary<string, object> PM0003MD = GetEmployeeGradeClassMD(_params).FirstOrDefault();
 
 
             // ##CompanyID##,##PayArea##,##PayType##,##PayGrade##,##PayClass##,  EmployeeID,EnquiryDate,TreatmentType,MedicalFamily
@@ -315,22 +297,13 @@ namespace SoldeVex.PriveBex.Implementation.Data.Element
 
             IDatabase database = DatabaseFactory.Create();
 
-            DataConfigSection section = ConfigurationManager.GetSection("SolreraDataAccess") as DataConfigSection;
-            DbAccess dbaccess = new DbAccess(section.DatabaseType, section.Server, section.Database, section.User, section.Password);
 
 
 
 
-
-            List<WhereClause> _params1 = new List<WhereClause>();
-
-            string strSqlWhereClause = "";
             string queryResult = "";
 
             string[] tempParams = EscapeSqlLiterals(_params.Split(','));
-
-            Dictionary<string, object> PM0003 = GetEmployeeGradeClass(_params).FirstOrDefault();
-            Dictionary<string, object> PM0003MD = GetEmployeeGradeClassMD(_params).FirstOrDefault();
 
 
             // ##CompanyID##,##PayArea##,##PayType##,##PayGrade##,##PayClass##,  EmployeeID,EnquiryDate,TreatmentType,MedicalFamily
@@ -388,18 +361,9 @@ namespace SoldeVex.PriveBex.Implementation.Data.Element
         
             IDatabase database = DatabaseFactory.Create();
 
-            DataConfigSection section = ConfigurationManager.GetSection("SolreraDataAccess") as DataConfigSection;
-            DbAccess dbaccess = new DbAccess(section.DatabaseType, section.Server, section.Database, section.User, section.Password);
-
       
 
 
-            DbParameter[] parameters = new DbParameter[0] { };
-            DbParameter[] parameterOutputs = new DbParameter[0] { };
-
-
-            StringBuilder CreateTableSQL = new StringBuilder();
-            string message = "";
 
             string[] tempParams = EscapeSqlLiterals(_params.Split(','));
 
@@ -516,7 +480,6 @@ namespace SoldeVex.PriveBex.Implementation.Data.Element
         public List<Dictionary<string, object>> PDSPAWIZDEL(string _params)
         {
             IDatabase database = DatabaseFactory.Create();
-            string strSqlWhereClause = string.Empty;
 
            
 
@@ -536,7 +499,6 @@ namespace SoldeVex.PriveBex.Implementation.Data.Element
         public List<Dictionary<string, object>> PDSCMTRFIXEDCAL(string _params)
         {
             IDatabase database = DatabaseFactory.Create();
-            string strSqlWhereClause = string.Empty;
 
             string[] tempParams= EscapeSqlLiterals(_params.Split(','));
 
@@ -604,7 +566,6 @@ namespace SoldeVex.PriveBex.Implementation.Data.Element
         public List<Dictionary<string, object>> PDSCMTRVARIABLECAL(string _params)
         {
             IDatabase database = DatabaseFactory.Create();
-            string strSqlWhereClause = string.Empty;
 
             string[] tempParams = EscapeSqlLiterals(_params.Split(','));
 

@@ -150,7 +150,6 @@ namespace SoldeVex.PriveBex.Implementation.Data.Element
 
         public List<Dictionary<string, object>> GetAllJobReq(string _params)
         {
-            var _db = DatabaseFactory.Create();
 
             string _errorMessage = string.Empty;
             string _nolock = " WITH (nolock)";
@@ -219,8 +218,6 @@ namespace SoldeVex.PriveBex.Implementation.Data.Element
                 _nolock = "";
             }
 
-            var _curDate = DateConverter.Instance.DatetimeToDateStrDB8(DateTime.Now);
-
             // ** combine the script
             StringBuilder _query = new StringBuilder();
             string _scriptComb = String.Format(@" SELECT  * 
@@ -285,8 +282,6 @@ namespace SoldeVex.PriveBex.Implementation.Data.Element
                 _nolock = "";
             }
 
-            var _curDate = DateConverter.Instance.DatetimeToDateStrDB8(DateTime.Now);
-
             // ** combine the script
             StringBuilder _query = new StringBuilder();
             string _scriptComb = String.Format(@"SELECT  * FROM (SELECT DISTINCT 
@@ -334,20 +329,7 @@ namespace SoldeVex.PriveBex.Implementation.Data.Element
             List<Dictionary<string, object>> pResult = new List<Dictionary<string, object>>();
             var _db = DatabaseFactory.Create();
             string[] arrParams = _params.Split(',');  
-            var _WhereClause = new List<WhereClause>();
-            string _nolock = " WITH (nolock)";
-            DataConfigSection _Settings = ConfigurationManager.GetSection("SolreraDataAccess") as DataConfigSection;
-
-            var _databasetype = _Settings.DatabaseType.ToString();
-
-            if (_databasetype != "SQLServer")
-            {
-                _nolock = "";
-            }
-
             string _errorMessage = string.Empty;
-
-            var _curDate = DateConverter.Instance.DatetimeToDateStrDB8(DateTime.Now);
 
             // ** combine the script
             StringBuilder _query = new StringBuilder();
@@ -359,9 +341,6 @@ namespace SoldeVex.PriveBex.Implementation.Data.Element
                                         FROM    dbo.SUSERROLE 
                                         WHERE   UserName = '" + arrParams[1].Replace("'", "''") + @"' )
             ) AS tbl");
-            DbParameter[] _dbParameters = { };
-            DbParameter[] _references = { };
-            DbAccess _dbAccess = new SoldeVex.PriveBex.Data.Access.DbAccess(_Settings.DatabaseType, _Settings.Server, _Settings.Database, _Settings.User, _Settings.Password);
             _query.Append(_scriptComb);
  
 

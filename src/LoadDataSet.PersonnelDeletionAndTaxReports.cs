@@ -20,7 +20,6 @@ namespace SoldeVex.PriveBex.Implementation.Data.Element
         public List<Dictionary<string, object>> PDSPA0020(string _params)
         {
             List<Dictionary<string, object>> PA00 = new List<Dictionary<string, object>>();
-            List<Dictionary<string, object>> lsPNO = new List<Dictionary<string, object>>();
             String[] param = _params.Split(',');
             string pEmployeeID = param[0];
           
@@ -53,7 +52,6 @@ namespace SoldeVex.PriveBex.Implementation.Data.Element
                     List<Dictionary<string, object>> PA00data = db.GetData(TableName, w).ToList();
                     int record = PA00data.Count();
 
-                    string Executed = param[1];
                     string Recordval = record.ToString();
                     if (PA00data.Count() == 1)
                     {
@@ -142,7 +140,6 @@ namespace SoldeVex.PriveBex.Implementation.Data.Element
         public List<Dictionary<string, object>> PDSPYCSVSPT(string _params)
         {
             List<Dictionary<string, object>> ret = new List<Dictionary<string, object>>();
-            Dictionary<string, object> data = new Dictionary<string, object>();
 
             String[] param = _params.Split(',');
             string CompanyID = param[0];
@@ -193,7 +190,7 @@ namespace SoldeVex.PriveBex.Implementation.Data.Element
                 success = s.ToArray();
 
             }
-            catch (Exception ex)
+            catch (Exception)
             {
                 success = null;
             }
@@ -204,7 +201,6 @@ namespace SoldeVex.PriveBex.Implementation.Data.Element
         public List<Dictionary<string, object>> PDSPYCSVSPTYEAR(string _params)
         {
             List<Dictionary<string, object>> ret = new List<Dictionary<string, object>>();
-            Dictionary<string, object> data = new Dictionary<string, object>();
 
             String[] param = _params.Split(',');
             string CompanyID = param[0];
@@ -238,7 +234,6 @@ namespace SoldeVex.PriveBex.Implementation.Data.Element
             string tablename = param[0];
             string value = param[1];
             string key = param[2];
-            string fieldkeyname = "";
             string tableuse = tablename;
             string sqlbantu = " SELECT  ss.TableName,st.TableType  FROM    dbo.SDATATABLE AS st  INNER JOIN dbo.SDATASOURCE AS ss ON st.StoreTable = ss.DataSourceName  WHERE st.TableName='"+EscapeSqlValue(tablename)+"'";
 
@@ -455,7 +450,6 @@ namespace SoldeVex.PriveBex.Implementation.Data.Element
 
             DbParameter[] parameters = new DbParameter[] { };
 
-            DbParameter[] whereparameters = new DbParameter[] { };
             string whereClause = db.ConstructSQLQueryWhereClause(lfilter, out parameters); 
             if (lwhereclause.Count>0)
             {

@@ -16,7 +16,6 @@ namespace SoldeVex.PriveBex.Implementation.Data.Element
         public List<Dictionary<string, object>> PDSPALOOKUPSTAFF(string _params)
         {
             List<Dictionary<string, object>> result = new List<Dictionary<string, object>>();
-            IDatabase db = DatabaseFactory.Create();
             DataConfigSection configSection = ConfigurationManager.GetSection("SolreraDataAccess") as DataConfigSection;
             DbAccess dbAccess = new DbAccess(configSection.DatabaseType, configSection.Server, configSection.Database, configSection.User, configSection.Password);
             string count = "";

@@ -26,12 +26,6 @@ namespace SoldeVex.PriveBex.Implementation.Data.Element
 
             DataConfigSection dataConfigSection = ConfigurationManager.GetSection("SolreraDataAccess") as DataConfigSection;
             DbAccess dbAccess = new DbAccess(dataConfigSection.DatabaseType, dataConfigSection.Server, dataConfigSection.Database, dataConfigSection.User, dataConfigSection.Password);
-            string dbType = dataConfigSection.DatabaseType.ToString();
-            string nolock = @" WITH (nolock)";
-            if (dbType != "SQLServer")
-            {
-                nolock = "";
-            }
             DbParameter[] dbParameter = new DbParameter[0];
             DbParameter[] dbOutputParameter = new DbParameter[0];
             decimal iQty = 0;
@@ -161,12 +155,6 @@ namespace SoldeVex.PriveBex.Implementation.Data.Element
 
             DataConfigSection dataConfigSection = ConfigurationManager.GetSection("SolreraDataAccess") as DataConfigSection;
             DbAccess dbAccess = new DbAccess(dataConfigSection.DatabaseType, dataConfigSection.Server, dataConfigSection.Database, dataConfigSection.User, dataConfigSection.Password);
-            string dbType = dataConfigSection.DatabaseType.ToString();
-            string nolock = @" WITH (nolock)";
-            if (dbType != "SQLServer")
-            {
-                nolock = "";
-            }
             DbParameter[] dbParameter = new DbParameter[0];
             DbParameter[] dbOutputParameter = new DbParameter[0];
 
@@ -286,10 +274,6 @@ namespace SoldeVex.PriveBex.Implementation.Data.Element
             List<Dictionary<string, object>> paramsMat6 = new List<Dictionary<string, object>>();
             IDatabase dbDac = DatabaseFactory.Create();
 
-            DataConfigSection dcsSection = ConfigurationManager.GetSection("SolreraDataAccess") as DataConfigSection;
-            DbAccess dbAccess = new DbAccess(dcsSection.DatabaseType, dcsSection.Server, dcsSection.Database, dcsSection.User, dcsSection.Password);
-
-            List<WhereClause> oWhereClause = new List<WhereClause>();
             string errMsgBOM = "";
 
             string[] splitParam = _params.Split(',').Select(p => p.Replace("'", "''")).ToArray();
@@ -312,10 +296,6 @@ namespace SoldeVex.PriveBex.Implementation.Data.Element
             List<Dictionary<string, object>> paramsMat6 = new List<Dictionary<string, object>>();
             IDatabase dbDac = DatabaseFactory.Create();
 
-            DataConfigSection dcsSection = ConfigurationManager.GetSection("SolreraDataAccess") as DataConfigSection;
-            DbAccess dbAccess = new DbAccess(dcsSection.DatabaseType, dcsSection.Server, dcsSection.Database, dcsSection.User, dcsSection.Password);
-
-            List<WhereClause> oWhereClause = new List<WhereClause>();
             string errMsgBOM = "";
 
             string[] splitParam = _params.Split(',').Select(p => p.Replace("'", "''")).ToArray();
@@ -375,12 +355,6 @@ select * from @TblMat6";
 
             DataConfigSection dataConfigSection = ConfigurationManager.GetSection("SolreraDataAccess") as DataConfigSection;
             DbAccess dbAccess = new DbAccess(dataConfigSection.DatabaseType, dataConfigSection.Server, dataConfigSection.Database, dataConfigSection.User, dataConfigSection.Password);
-            string dbType = dataConfigSection.DatabaseType.ToString();
-            string nolock = @" WITH (nolock)";
-            if (dbType != "SQLServer")
-            {
-                nolock = "";
-            }
             DbParameter[] dbParameter = new DbParameter[0];
             DbParameter[] dbOutputParameter = new DbParameter[0];
             decimal iQty = 0;
@@ -401,7 +375,6 @@ select * from @TblMat6";
                 StringBuilder stbMat006 = new StringBuilder();
                 string sItemType = "0";
                 string sSeqID = x["SeqID"].ToString();
-                string sProcess = "0";
                 string sPrice = x["Price"].ToString();
                 iPrice = decimal.Parse(x["Price"].ToString());
                 string sItemID = x["ItemID"].ToString();

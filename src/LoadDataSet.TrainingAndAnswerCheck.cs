@@ -30,14 +30,7 @@ namespace SoldeVex.PriveBex.Implementation.Data.Element
             List<WhereClause> lvWhere = new List<WhereClause>();
             lvWhere = DictionaryData.Instance.GetWhereClauseByString(_params);
 
-            string niloc = " WITH (nolock)";
-
             DataConfigSection dataConfig = ConfigurationManager.GetSection("SolreraDataAccess") as DataConfigSection;
-            var lc_DataBaseType = dataConfig.DatabaseType.ToString();
-            if (lc_DataBaseType != "SQLServer")
-            {
-                niloc = "";
-            }
 
             string lc_tbname = string.Empty;
             StringBuilder lcQuery = new StringBuilder();
@@ -105,11 +98,9 @@ namespace SoldeVex.PriveBex.Implementation.Data.Element
         public List<Dictionary<string, object>> PDSELERCHECKANS(string _params)
         {
             List<Dictionary<string, object>> dic_data = new List<Dictionary<string, object>>();
-            Dictionary<string, object> data = new Dictionary<string, object>();
             string[] param_list = _params.Split(',');
             IDatabase lvDB = DatabaseFactory.Create();
 
-            string lc_query = string.Empty;
             bool lc_be_duplicate_by = false;
             double lc_result_by = 0;
             double lc_option_no = 0;

@@ -21,14 +21,6 @@ namespace SoldeVex.PriveBex.Implementation.Data.Element
             List<Dictionary<string, object>> _result = new List<Dictionary<string, object>>();
             IDatabase _database = DatabaseFactory.Create();
 
-            DataConfigSection config = ConfigurationManager.GetSection("SolreraDataAccess") as DataConfigSection;
-            DbAccess _dbAccess = new DbAccess(config.DatabaseType,
-                                              config.Server,
-                                              config.Database,
-                                              config.User,
-                                              config.Password);
-
-            List<WhereClause> _whereClause = new List<WhereClause>();
             string _database_name = "";
 
             // _params is comma-separated and split by position: [0] employee, [1] date, [2] travel
@@ -36,7 +28,6 @@ namespace SoldeVex.PriveBex.Implementation.Data.Element
             string[] _parameter = _params.Split(',');
 
             //Class
-            Dictionary<string, object> dynamicObjClass = GetEmployeeGradeClass(_params).FirstOrDefault();
             // Company, travel grade and class come from this lookup; an employee without a travel
             // grade on the date has no travel costs.
             Dictionary<string, object> dynamicObjClassMD = GetEmployeeGradeClassMD(_params).FirstOrDefault();
@@ -112,20 +103,11 @@ namespace SoldeVex.PriveBex.Implementation.Data.Element
             List<Dictionary<string, object>> _result = new List<Dictionary<string, object>>();
             IDatabase _database = DatabaseFactory.Create();
 
-            DataConfigSection config = ConfigurationManager.GetSection("SolreraDataAccess") as DataConfigSection;
-            DbAccess _dbAccess = new DbAccess(config.DatabaseType,
-                                              config.Server,
-                                              config.Database,
-                                              config.User,
-                                              config.Password);
-
-            List<WhereClause> _whereClause = new List<WhereClause>();
             string _database_name = "";
 
             string[] _parameter = _params.Split(',');
 
             //Class
-            Dictionary<string, object> dynamicObjClass = GetEmployeeGradeClass(_params).FirstOrDefault();
             Dictionary<string, object> dynamicObjClassMD = GetEmployeeGradeClassMD(_params).FirstOrDefault();
             if (dynamicObjClassMD == null)
             {
@@ -192,20 +174,11 @@ namespace SoldeVex.PriveBex.Implementation.Data.Element
             List<Dictionary<string, object>> _result = new List<Dictionary<string, object>>();
             IDatabase _database = DatabaseFactory.Create();
 
-            DataConfigSection config = ConfigurationManager.GetSection("SolreraDataAccess") as DataConfigSection;
-            DbAccess _dbAccess = new DbAccess(config.DatabaseType,
-                                              config.Server,
-                                              config.Database,
-                                              config.User,
-                                              config.Password);
-
-            List<WhereClause> _whereClause = new List<WhereClause>();
             string _database_name = "";
 
             string[] _parameter = _params.Split(',');
 
             //Class
-            Dictionary<string, object> dynamicObjClass = GetEmployeeGradeClass(_params).FirstOrDefault();
             Dictionary<string, object> dynamicObjClassMD = GetEmployeeGradeClassMD(_params).FirstOrDefault();
             if (dynamicObjClassMD == null)
             {
@@ -248,21 +221,9 @@ namespace SoldeVex.PriveBex.Implementation.Data.Element
             List<Dictionary<string, object>> _result = new List<Dictionary<string, object>>();
             IDatabase _database = DatabaseFactory.Create();
 
-            DataConfigSection config = ConfigurationManager.GetSection("SolreraDataAccess") as DataConfigSection;
-            DbAccess _dbAccess = new DbAccess(config.DatabaseType,
-                                              config.Server,
-                                              config.Database,
-                                              config.User,
-                                              config.Password);
-
-            List<WhereClause> _whereClause = new List<WhereClause>();
             string _database_name = "";
 
             string[] _parameter = _params.Split(',');
-
-            //Class
-            Dictionary<string, object> dynamicObjClass = GetEmployeeGradeClass(_params).FirstOrDefault();
-            Dictionary<string, object> dynamicObjClassMD = GetEmployeeGradeClassMD(_params).FirstOrDefault();
 
             // First step: the employee's company and payroll attributes, taken from the active
             // ('01') record valid on the date. With the LEFT JOIN, the payroll fields come back
@@ -357,21 +318,9 @@ namespace SoldeVex.PriveBex.Implementation.Data.Element
             List<Dictionary<string, object>> _result = new List<Dictionary<string, object>>();
             IDatabase _database = DatabaseFactory.Create();
 
-            DataConfigSection config = ConfigurationManager.GetSection("SolreraDataAccess") as DataConfigSection;
-            DbAccess _dbAccess = new DbAccess(config.DatabaseType,
-                                              config.Server,
-                                              config.Database,
-                                              config.User,
-                                              config.Password);
-
-            List<WhereClause> _whereClause = new List<WhereClause>();
             string _database_name = "";
 
             string[] _parameter = _params.Split(',');
-
-            //Class
-            Dictionary<string, object> dynamicObjClass = GetEmployeeGradeClass(_params).FirstOrDefault();
-            Dictionary<string, object> dynamicObjClassMD = GetEmployeeGradeClassMD(_params).FirstOrDefault();
 
             string _query = @" SELECT DISTINCT
                   md2.CompanyID,
@@ -459,21 +408,10 @@ namespace SoldeVex.PriveBex.Implementation.Data.Element
             List<Dictionary<string, object>> _result = new List<Dictionary<string, object>>();
             IDatabase _database = DatabaseFactory.Create();
 
-            DataConfigSection config = ConfigurationManager.GetSection("SolreraDataAccess") as DataConfigSection;
-            DbAccess _dbAccess = new DbAccess(config.DatabaseType,
-                                              config.Server,
-                                              config.Database,
-                                              config.User,
-                                              config.Password);
-
             List<WhereClause> _whereClause = new List<WhereClause>();
             string _database_name = "";
 
             string[] _parameter = _params.Split(',');
-
-            //Class
-            Dictionary<string, object> dynamicObjClass = GetEmployeeGradeClass(_params).FirstOrDefault();
-            Dictionary<string, object> dynamicObjClassMD = GetEmployeeGradeClassMD(_params).FirstOrDefault();
 
             string _query = @" SELECT DISTINCT
                   md2.CompanyID,
@@ -587,7 +525,6 @@ namespace SoldeVex.PriveBex.Implementation.Data.Element
             {
                 bool _enableCheckGenderforBirth = false;
                 string _InBirth = "";
-                string _OutBirth = "";
 
                 _whereClause.Clear();
                 _whereClause.Add(new WhereClause() { FieldName = "ConfigName", Operator = WhereClauseOperator.Equal, TargetValue = "MEDCEKGENDER" });

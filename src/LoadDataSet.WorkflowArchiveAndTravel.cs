@@ -306,8 +306,6 @@ namespace SoldeVex.PriveBex.Implementation.Data.Element
         {
             List<Dictionary<string, object>> result = new List<Dictionary<string, object>>();
             IDatabase oDatabase = DatabaseFactory.Create();
-            DataConfigSection config = ConfigurationManager.GetSection("SolreraDataAccess") as DataConfigSection;
-            DbAccess oDBAccess = new DbAccess(config.DatabaseType, config.Server, config.Database, config.User, config.Password);
 
             List<WhereClause> lstWhereFilter = new List<WhereClause>();
             string costtype = "";
@@ -357,13 +355,8 @@ namespace SoldeVex.PriveBex.Implementation.Data.Element
         {
             List<Dictionary<string, object>> result = new List<Dictionary<string, object>>();
             IDatabase oDatabase = DatabaseFactory.Create();
-            DataConfigSection config = ConfigurationManager.GetSection("SolreraDataAccess") as DataConfigSection;
-            DbAccess oDBAccess = new DbAccess(config.DatabaseType, config.Server, config.Database, config.User, config.Password);
-
-            List<WhereClause> lstWhereFilter = new List<WhereClause>();
 
             string[] datasplit = _params.Replace("'", "''").Split(',');
-
 
             string query = " SELECT  md2.CompanyID , " +
                             "          md3.PayrollGrade , " +
@@ -392,13 +385,8 @@ namespace SoldeVex.PriveBex.Implementation.Data.Element
         {
             List<Dictionary<string, object>> result = new List<Dictionary<string, object>>();
             IDatabase oDatabase = DatabaseFactory.Create();
-            DataConfigSection config = ConfigurationManager.GetSection("SolreraDataAccess") as DataConfigSection;
-            DbAccess oDBAccess = new DbAccess(config.DatabaseType, config.Server, config.Database, config.User, config.Password);
-
-            List<WhereClause> lstWhereFilter = new List<WhereClause>();
 
             string[] datasplit = _params.Replace("'", "''").Split(',');
-
 
             Dictionary<string, object> employeeGrade = GetEmployeeGradeClass(_params).FirstOrDefault();
             if (employeeGrade == null)
@@ -437,13 +425,8 @@ namespace SoldeVex.PriveBex.Implementation.Data.Element
         {
             List<Dictionary<string, object>> result = new List<Dictionary<string, object>>();
             IDatabase oDatabase = DatabaseFactory.Create();
-            DataConfigSection config = ConfigurationManager.GetSection("SolreraDataAccess") as DataConfigSection;
-            DbAccess oDBAccess = new DbAccess(config.DatabaseType, config.Server, config.Database, config.User, config.Password);
-
-            List<WhereClause> lstWhereFilter = new List<WhereClause>();
 
             string[] datasplit = _params.Replace("'", "''").Split(',');
-
 
             string query = " SELECT  md2.CompanyID , " +
                            "          md60.TravelClass , " +
@@ -475,14 +458,9 @@ namespace SoldeVex.PriveBex.Implementation.Data.Element
         {
             List<Dictionary<string, object>> result = new List<Dictionary<string, object>>();
             IDatabase oDatabase = DatabaseFactory.Create();
-            DataConfigSection config = ConfigurationManager.GetSection("SolreraDataAccess") as DataConfigSection;
-            DbAccess oDBAccess = new DbAccess(config.DatabaseType, config.Server, config.Database, config.User, config.Password);
-
-            List<WhereClause> lstWhereFilter = new List<WhereClause>();
 
             string[] datasplit = _params.Replace("'", "''").Split(',');
 
-            Dictionary<string, object> employeeGrade = GetEmployeeGradeClass(_params).FirstOrDefault();
             Dictionary<string, object> employeeGradeclass = GetEmployeeGradeClassMD(_params).FirstOrDefault();
             if (employeeGradeclass == null)
             {
@@ -515,14 +493,9 @@ namespace SoldeVex.PriveBex.Implementation.Data.Element
         {
             List<Dictionary<string, object>> result = new List<Dictionary<string, object>>();
             IDatabase oDatabase = DatabaseFactory.Create();
-            DataConfigSection config = ConfigurationManager.GetSection("SolreraDataAccess") as DataConfigSection;
-            DbAccess oDBAccess = new DbAccess(config.DatabaseType, config.Server, config.Database, config.User, config.Password);
-
-            List<WhereClause> lstWhereFilter = new List<WhereClause>();
 
             string[] datasplit = _params.Replace("'", "''").Split(',');
 
-            Dictionary<string, object> employeeGrade = GetEmployeeGradeClass(_params).FirstOrDefault();
             Dictionary<string, object> employeeGradeclass = GetEmployeeGradeClassMD(_params).FirstOrDefault();
             if (employeeGradeclass == null)
             {
