@@ -189,7 +189,7 @@ namespace SoldeVex.PriveBex.Implementation.Data.Element
             List<Dictionary<string, object>> data3 = new List<Dictionary<string, object>>();
             string[] splitParam = _params.Split(',');
 
-            var authfNum = UserData.GetByToken(splitParam[5]);
+            var userData = UserData.GetByToken(splitParam[5]);
             string QueryPW = "";
             if (splitParam[0] == "0001")
             {
@@ -384,7 +384,7 @@ namespace SoldeVex.PriveBex.Implementation.Data.Element
                                 item.Add("Password", pw2);
                             }
                             item.Add("Profile", Profile);
-                            item.Add("ChangeBy", authfNum.UserName);
+                            item.Add("ChangeBy", userData.UserName);
                             data2.Add(item);
                         }
                     }
@@ -400,20 +400,20 @@ namespace SoldeVex.PriveBex.Implementation.Data.Element
                     {
                         foreach (var itemComp in dataCmpAuth)
                         {
-                            var dataUserAuthCamp = data2.AsParallel().Where(a => a["CompanyID"].ToString() == itemComp["CompanyID"].ToString()).ToList();
-                            if (dataUserAuthCamp.Count() > 0)
+                            var dataUserAuthComp = data2.AsParallel().Where(a => a["CompanyID"].ToString() == itemComp["CompanyID"].ToString()).ToList();
+                            if (dataUserAuthComp.Count() > 0)
                             {
-                                data3.AddRange(dataUserAuthCamp);
+                                data3.AddRange(dataUserAuthComp);
                             }
                         }
                     }
                 }
                 else
                 {
-                    var dataUserAuthCamp = data2.AsParallel().Where(a => a["CompanyID"].ToString() == splitParam[1]).ToList();
-                    if (dataUserAuthCamp.Count() > 0)
+                    var dataUserAuthComp = data2.AsParallel().Where(a => a["CompanyID"].ToString() == splitParam[1]).ToList();
+                    if (dataUserAuthComp.Count() > 0)
                     {
-                        data3.AddRange(dataUserAuthCamp);
+                        data3.AddRange(dataUserAuthComp);
                     }
                 }
             }

@@ -108,11 +108,11 @@ namespace SoldeVex.PriveBex.Implementation.Data.Element
                 {
                     whereClauses.Add(new WhereClause { FieldName = "ID", Operator = WhereClauseOperator.Equal, TargetValue = _TimerRequest["ID"].ToString() });
 
-                    var _fathompArea = DateConverter.Instance.DatetimeToDateStrDB14(DateTime.Now);
+                    var _timeEnd = DateConverter.Instance.DatetimeToDateStrDB14(DateTime.Now);
 
                     _datafield.Add(new SolreraDataField() { FieldName = "Status", FieldDataType = DataType.Varchar, DataValue = "F" });
                     _datafield.Add(new SolreraDataField() { FieldName = "TimeStart", FieldDataType = DataType.Varchar, DataValue = _TimeStart });
-                    _datafield.Add(new SolreraDataField() { FieldName = "TimeEnd", FieldDataType = DataType.Varchar, DataValue = _fathompArea });
+                    _datafield.Add(new SolreraDataField() { FieldName = "TimeEnd", FieldDataType = DataType.Varchar, DataValue = _timeEnd });
                     _datafield.Add(new SolreraDataField() { FieldName = "Score", FieldDataType = DataType.Decimal, DataValue = _nilaiUjian });
 
 

@@ -34,7 +34,7 @@ namespace SoldeVex.PriveBex.Implementation.Data.Element
             List<Dictionary<string, object>> outputAuth = new List<Dictionary<string, object>>();
             List<Dictionary<string, object>> outputAuthFilterRoleId = new List<Dictionary<string, object>>();
             List<Dictionary<string, object>> outputCompany = new List<Dictionary<string, object>>();
-            string profiles = "";
+            string roles = "";
             string[] splitParam  = _params.Split(',');
             UserData userData = UserData.GetByToken(splitParam[5]);
             string rquerypass = "";
@@ -61,24 +61,24 @@ namespace SoldeVex.PriveBex.Implementation.Data.Element
             {
                 clauses.Add(new WhereClause() { FieldName = "Parameter", Operator = WhereClauseOperator.Equal, TargetValue = "PCMEPUSERGENERATE_ROLEID" });
                 clauses.Add(new WhereClause() { FieldName = "Value1", Operator = WhereClauseOperator.Equal, TargetValue = splitParam[3] });
-                IEnumerable<Dictionary<string, object>> outputFiterRoleId = db.GetData("PCMEPGENPARAM", clauses);
+                IEnumerable<Dictionary<string, object>> outputFilterRoleId = db.GetData("PCMEPGENPARAM", clauses);
                 clauses.Clear();
-                if (outputFiterRoleId.Count() > 0)
+                if (outputFilterRoleId.Count() > 0)
                 {
                     int i = 0;
                     var dic = GetData.Instance.GetStoreAuth("PCUSTROLEID", "", splitParam[4], splitParam[5]);
-                    foreach (Dictionary<string, object> x in outputFiterRoleId)
+                    foreach (Dictionary<string, object> x in outputFilterRoleId)
                     {
                         List<Dictionary<string, string>> visibleStore = dic.AsParallel().Where(z => z["RoleID"].ToString() == x["Value2"].ToString()).ToList();
                         if (visibleStore.Count() > 0)
                         {
                             if (i == 0)
                             {
-                                profiles = x["Value2"].ToString();
+                                roles = x["Value2"].ToString();
                             }
                             else
                             {
-                                profiles = profiles + "," + x["Value2"].ToString();
+                                roles = roles + "," + x["Value2"].ToString();
                             }
                             i++;
                         }
@@ -110,7 +110,7 @@ namespace SoldeVex.PriveBex.Implementation.Data.Element
                 strSQLBuilder.Append("                   md1.ExternalID,");
                 strSQLBuilder.Append("                   md2.CompanyID ,");
                 strSQLBuilder.Append("                   '" + splitParam[3].Replace("'", "''") + "' AS UserType ,");
-                strSQLBuilder.Append("                   '" + profiles.Replace("'", "''") + "' AS Roles ,");
+                strSQLBuilder.Append("                   '" + roles.Replace("'", "''") + "' AS Roles ,");
                 strSQLBuilder.Append("                   '' AS PasswordHint ,");
                 strSQLBuilder.Append("                   '0' Lock ,");
                 strSQLBuilder.Append("                   '0' AS Active");
@@ -130,18 +130,18 @@ namespace SoldeVex.PriveBex.Implementation.Data.Element
 
                 var error = "";
                 output = dbAccess.ExecuteToDictionary(_outputParameters, ref paramStoreProc, strSQLBuilder.ToString(), ref error);
-                var test = "";
+                var profiles = "";
                 clauses.Clear();
                 clauses.Add(new WhereClause() { FieldName = "Parameter", Operator = WhereClauseOperator.Equal, TargetValue = "PCMEPUSERGENERATE_PROFILEID" });
                 clauses.Add(new WhereClause() { FieldName = "Value1", Operator = WhereClauseOperator.Equal, TargetValue = splitParam[3] });
-                IEnumerable<Dictionary<string, object>> outputFiterProfileId = db.GetData("PCMEPGENPARAM", clauses);
-                if (outputFiterProfileId.Count() > 0)
+                IEnumerable<Dictionary<string, object>> outputFilterProfileId = db.GetData("PCMEPGENPARAM", clauses);
+                if (outputFilterProfileId.Count() > 0)
                 {
                     int i = 0;
                     var dic = GetData.Instance.GetStoreAuth("PCUSTPROFILEID", "", splitParam[4], splitParam[5]);
                     if (dic.Count() > 0) 
                     {
-                        foreach (Dictionary<string, object> x in outputFiterProfileId)
+                        foreach (Dictionary<string, object> x in outputFilterProfileId)
                         {
                             List<Dictionary<string, string>> visibleStore = dic.AsParallel().Where(z => z["ProfileID"].ToString() == x["Value2"].ToString()).ToList();
 
@@ -149,11 +149,11 @@ namespace SoldeVex.PriveBex.Implementation.Data.Element
                             {
                                 if (i == 0)
                                 {
-                                    test = x["Value2"].ToString();
+                                    profiles = x["Value2"].ToString();
                                 }
                                 else
                                 {
-                                    test = test + "," + x["Value2"].ToString();
+                                    profiles = profiles + "," + x["Value2"].ToString();
                                 }
                                 i++;
                             }
@@ -170,9 +170,9 @@ namespace SoldeVex.PriveBex.Implementation.Data.Element
                         {
                             if (splitParam[0] != "0001" && splitParam[0] != "0002")
                             {
-                                var checkststus = rquerypass.Replace("@EmployeeID", "'" + outputAuthEmpID.Replace("'", "''") + "'");
-                                List<Dictionary<string, object>> checkst = dbAccess.ExecuteToDictionary(_outputParameters, ref paramStoreProc, checkststus, ref error);
-                                var ModifiedPassword = checkst.FirstOrDefault()["Password"].ToString();
+                                var passwordQuery = rquerypass.Replace("@EmployeeID", "'" + outputAuthEmpID.Replace("'", "''") + "'");
+                                List<Dictionary<string, object>> passwordRows = dbAccess.ExecuteToDictionary(_outputParameters, ref paramStoreProc, passwordQuery, ref error);
+                                var ModifiedPassword = passwordRows.FirstOrDefault()["Password"].ToString();
                                 item.Add("Password", ModifiedPassword);
                             }
                             else
@@ -182,7 +182,7 @@ namespace SoldeVex.PriveBex.Implementation.Data.Element
                                 item.Add("Password", ModifiedPassword);
                             }
 
-                            item.Add("Profile", test);
+                            item.Add("Profile", profiles);
                             item.Add("ChangeBy", userData.UserName);
                             outputAuthFilterRoleId.Add(item);
                         }
@@ -275,11 +275,11 @@ namespace SoldeVex.PriveBex.Implementation.Data.Element
                         "@StartDate = N'" + splitParam[1].ToString().Replace("'", "''") + "'," +
                         "@EndDate = N'" + splitParam[2].ToString().Replace("'", "''") + "'", "");
              string error = "";
-             IEnumerable<Dictionary<string, object>> listOfResold = db.GetDataDictionaryByQuery(strSQLJumlahCuti, ref error);
+             IEnumerable<Dictionary<string, object>> listOfResult = db.GetDataDictionaryByQuery(strSQLJumlahCuti, ref error);
 
-             if (listOfResold.Count() > 0)
+             if (listOfResult.Count() > 0)
              {
-                 dicTotalright = listOfResold.ToList();
+                 dicTotalright = listOfResult.ToList();
              }
              TotalAbsenceTaken = Convert.ToInt32(dicTotalright[0]["jumlah"]);
              Dictionary<string, object> ABS = new Dictionary<string, object>();
@@ -296,10 +296,10 @@ namespace SoldeVex.PriveBex.Implementation.Data.Element
             string error = "";
             string[] splitParam = _params.Split(',');
             var strSQLBuilder = "SELECT CostType, Wagetype, IsCountDay, CountDay FROM dbo.PHRTVCOSTYP WHERE CostType = '" + splitParam[0].Replace("'", "''") + "'";
-            IEnumerable<Dictionary<string, object>> listOfResold = db.GetDataDictionaryByQuery(strSQLBuilder, ref error);
-            if (listOfResold.Count() > 0)
+            IEnumerable<Dictionary<string, object>> listOfResult = db.GetDataDictionaryByQuery(strSQLBuilder, ref error);
+            if (listOfResult.Count() > 0)
             {
-                _return = listOfResold.ToList();
+                _return = listOfResult.ToList();
             }
             return _return;
         }
@@ -308,10 +308,10 @@ namespace SoldeVex.PriveBex.Implementation.Data.Element
         public IEnumerable<Dictionary<string, object>> GetEmployeeBirthDays(string _params)
         {
             string[] splitParam = _params.Split(']');
-            string Mounth = splitParam[1];
-            if (Mounth.Length == 1)
+            string Month = splitParam[1];
+            if (Month.Length == 1)
             {
-                Mounth = "0" + Mounth;
+                Month = "0" + Month;
             }
             string error = string.Empty;
             StringBuilder strSQLBuilder = new StringBuilder();
@@ -350,7 +350,7 @@ namespace SoldeVex.PriveBex.Implementation.Data.Element
                                 "            and md2.StartDate <= " + Currdate +
                                 "            and md2.EndDate >= " + Currdate +
                                 "            ) as tbl WHERE " +
-                                " Bulan ='"+ Mounth.Replace("'", "''") +"' " +
+                                " Bulan ='"+ Month.Replace("'", "''") +"' " +
                                 (isOrder)
                                 );
             var output = dbAccess.ExecuteToDictionary(_outputParameters, ref paramStoreProc, strSQLBuilder.ToString(), ref error);

@@ -39,7 +39,7 @@ namespace SoldeVex.PriveBex.Implementation.Data.Element
 
 
 
-            string MedicalFamilyWhereCluase = "";
+            string MedicalFamilyWhereClause = "";
             string sqlExecuteResult = "";
 
             string[] tempParams = EscapeSqlLiterals(_params.Split(','));
@@ -91,11 +91,11 @@ namespace SoldeVex.PriveBex.Implementation.Data.Element
 
                         if (tempRow == 0)
                         {
-                            MedicalFamilyWhereCluase = "'" + EscapeSqlValue(d["MedicalFamily"]) + "'";
+                            MedicalFamilyWhereClause = "'" + EscapeSqlValue(d["MedicalFamily"]) + "'";
                         }
                         else
                         {
-                            MedicalFamilyWhereCluase += ",'" + EscapeSqlValue(d["MedicalFamily"]) + "'";
+                            MedicalFamilyWhereClause += ",'" + EscapeSqlValue(d["MedicalFamily"]) + "'";
                         }
                         tempRow++;
 
@@ -105,7 +105,7 @@ namespace SoldeVex.PriveBex.Implementation.Data.Element
 
                     strSQLBaseMedicalCoverage = @" SELECT  *
         FROM    dbo.PHRBNMEDFAMCAT AS p WITH ( NOLOCK )
-        WHERE   MedicalFamily IN ( " + MedicalFamilyWhereCluase + @" )
+        WHERE   MedicalFamily IN ( " + MedicalFamilyWhereClause + @" )
                 AND p.StartDate <= '" + tempParams[1] + @"'
                 AND p.EndDate >= '" + tempParams[1] + @"' ";
 

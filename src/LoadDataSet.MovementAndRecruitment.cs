@@ -250,10 +250,10 @@ namespace SoldeVex.PriveBex.Implementation.Data.Element
             DbParameter[] _dbParameters = { };
             DbParameter[] _references = { };
             DbAccess _dbAccess = new SoldeVex.PriveBex.Data.Access.DbAccess(_Settings.DatabaseType, _Settings.Server, _Settings.Database, _Settings.User, _Settings.Password);
-            var _strPSN = _db.ConstructSQLQueryWhereClause(_WhereClause, ref _dbParameters);
+            var _strWhere = _db.ConstructSQLQueryWhereClause(_WhereClause, ref _dbParameters);
             _query.Append(_scriptComb);
             if (_WhereClause.Count > 0) {
-                _query.Append(_strPSN);
+                _query.Append(_strWhere);
             }
 
 
@@ -308,10 +308,10 @@ namespace SoldeVex.PriveBex.Implementation.Data.Element
             DbParameter[] _dbParameters = { };
             DbParameter[] _references = { };
             DbAccess _dbAccess = new SoldeVex.PriveBex.Data.Access.DbAccess(_Settings.DatabaseType, _Settings.Server, _Settings.Database, _Settings.User, _Settings.Password);
-            var _strPSN = _db.ConstructSQLQueryWhereClause(_WhereClause, ref _dbParameters);
+            var _strWhere = _db.ConstructSQLQueryWhereClause(_WhereClause, ref _dbParameters);
             _query.Append(_scriptComb);
             if (_WhereClause.Count > 0) {
-                _query.Append(_strPSN);
+                _query.Append(_strWhere);
             }
 
 

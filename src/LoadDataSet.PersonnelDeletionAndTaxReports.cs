@@ -379,15 +379,15 @@ namespace SoldeVex.PriveBex.Implementation.Data.Element
             string empid = "";
             string fullName = "";
 
-            List<WhereClause> laookempid = lwhereclause.Where(x => x.FieldName == "LOOKEmployeeID").ToList();
-            if (laookempid.Count > 0)
+            List<WhereClause> lookempid = lwhereclause.Where(x => x.FieldName == "LOOKEmployeeID").ToList();
+            if (lookempid.Count > 0)
             {
-                empid = laookempid.FirstOrDefault().TargetValue.ToString();
+                empid = lookempid.FirstOrDefault().TargetValue.ToString();
             }
-            List<WhereClause> laookfullname = lwhereclause.Where(x => x.FieldName == "LOOKFullName").ToList();
-            if (laookfullname.Count > 0)
+            List<WhereClause> lookfullname = lwhereclause.Where(x => x.FieldName == "LOOKFullName").ToList();
+            if (lookfullname.Count > 0)
             {
-                fullName = laookfullname.FirstOrDefault().TargetValue.ToString();
+                fullName = lookfullname.FirstOrDefault().TargetValue.ToString();
             }
 
 

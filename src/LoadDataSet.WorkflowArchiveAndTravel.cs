@@ -442,12 +442,12 @@ namespace SoldeVex.PriveBex.Implementation.Data.Element
 
             string Appr = string.Empty;
 
-            var TravelGradelass = oDatabase.GetDataDictionaryByQuery(query, out Appr);
+            var travelGradeClass = oDatabase.GetDataDictionaryByQuery(query, out Appr);
 
 
-            if (TravelGradelass.Count() > 0)
+            if (travelGradeClass.Count() > 0)
             {
-                result = TravelGradelass.ToList();
+                result = travelGradeClass.ToList();
             }
 
             return result;
