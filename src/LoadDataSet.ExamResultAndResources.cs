@@ -322,7 +322,7 @@ namespace SoldeVex.PriveBex.Implementation.Data.Element
                                                         REA.MovementType  FROM dbo.PCMEPMOVR REA
                                             WHERE REA.StartDate <= '" + _currDate + "'" +
                                           " AND REA.EndDate >= '" + _currDate + "'");
-            var _relems = (database.GetDataDictionaryByQuery(_QryPages.ToString() + paramType, ref _error));
+            var _relems = (database.GetDataDictionaryByQuery(_QryPages + paramType, ref _error));
 
             if (_relems.Count() > 0)
             {

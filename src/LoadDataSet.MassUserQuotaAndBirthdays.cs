@@ -271,9 +271,9 @@ namespace SoldeVex.PriveBex.Implementation.Data.Element
             List<Dictionary<string, object>> dicTotalright = new List<Dictionary<string, object>> ();
 
              var strSQLJumlahCuti = string.Format(@"EXEC [dbo].[GetTotalTaken]" +
-                        "@EmployeeID = N'" + splitParam[0].ToString().Replace("'", "''") + "'," +
-                        "@StartDate = N'" + splitParam[1].ToString().Replace("'", "''") + "'," +
-                        "@EndDate = N'" + splitParam[2].ToString().Replace("'", "''") + "'", "");
+                        "@EmployeeID = N'" + splitParam[0].Replace("'", "''") + "'," +
+                        "@StartDate = N'" + splitParam[1].Replace("'", "''") + "'," +
+                        "@EndDate = N'" + splitParam[2].Replace("'", "''") + "'", "");
              string error = "";
              IEnumerable<Dictionary<string, object>> listOfResult = db.GetDataDictionaryByQuery(strSQLJumlahCuti, ref error);
 
@@ -320,7 +320,7 @@ namespace SoldeVex.PriveBex.Implementation.Data.Element
             DbAccess dbAccess = new DbAccess(configSection.DatabaseType, configSection.Server, configSection.Database, configSection.User, configSection.Password);
             string Currdate = DateConverter.Instance.DatetimeToDateStrDB8(DateTime.Now);
 
-            string dbtype = configSection.DatabaseType.ToString();
+            string dbtype = configSection.DatabaseType;
             string isWithNoLock = " WITH (nolock)";
             string isOrder = " order by Tanggal asc";
 

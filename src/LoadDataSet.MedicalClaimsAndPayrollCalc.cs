@@ -551,7 +551,7 @@ namespace SoldeVex.PriveBex.Implementation.Data.Element
             string queryResult = "";
 
 
-            var tempResult = database.GetDataDictionaryByQuery(strSQL.ToString(), out queryResult);
+            var tempResult = database.GetDataDictionaryByQuery(strSQL, out queryResult);
 
 
             if (tempResult.Count() > 0)
@@ -618,7 +618,7 @@ namespace SoldeVex.PriveBex.Implementation.Data.Element
             string queryResult = "";
 
 
-            var tempResult = database.GetDataDictionaryByQuery(strSQL.ToString(), out queryResult);
+            var tempResult = database.GetDataDictionaryByQuery(strSQL, out queryResult);
 
 
             if (tempResult.Count() > 0)

@@ -155,7 +155,7 @@ namespace SoldeVex.PriveBex.Implementation.Data.Element
             string _nolock = " WITH (nolock)";
             DataConfigSection _Settings = ConfigurationManager.GetSection("SolreraDataAccess") as DataConfigSection;
 
-            var _databasetype = _Settings.DatabaseType.ToString();
+            var _databasetype = _Settings.DatabaseType;
 
             if (_databasetype != "SQLServer")
             {
@@ -191,7 +191,7 @@ namespace SoldeVex.PriveBex.Implementation.Data.Element
                 "");
             DbParameter[] _dbParameters = { };
             DbParameter[] _references = { };
-            DbAccess _dbAccess = new SoldeVex.PriveBex.Data.Access.DbAccess(_Settings.DatabaseType, _Settings.Server, _Settings.Database, _Settings.User, _Settings.Password);
+            DbAccess _dbAccess = new DbAccess(_Settings.DatabaseType, _Settings.Server, _Settings.Database, _Settings.User, _Settings.Password);
             _query.Append(_scriptComb);
 
             var _data = _dbAccess.ExecuteToDictionary(_dbParameters, ref _references, _query.ToString(), ref _errorMessage);
@@ -211,7 +211,7 @@ namespace SoldeVex.PriveBex.Implementation.Data.Element
             string _nolock = " WITH (nolock)";
             DataConfigSection _Settings = ConfigurationManager.GetSection("SolreraDataAccess") as DataConfigSection;
 
-            var _databasetype = _Settings.DatabaseType.ToString();
+            var _databasetype = _Settings.DatabaseType;
 
             if (_databasetype != "SQLServer")
             {
@@ -249,7 +249,7 @@ namespace SoldeVex.PriveBex.Implementation.Data.Element
              ) AS tbl");
             DbParameter[] _dbParameters = { };
             DbParameter[] _references = { };
-            DbAccess _dbAccess = new SoldeVex.PriveBex.Data.Access.DbAccess(_Settings.DatabaseType, _Settings.Server, _Settings.Database, _Settings.User, _Settings.Password);
+            DbAccess _dbAccess = new DbAccess(_Settings.DatabaseType, _Settings.Server, _Settings.Database, _Settings.User, _Settings.Password);
             var _strWhere = _db.ConstructSQLQueryWhereClause(_WhereClause, ref _dbParameters);
             _query.Append(_scriptComb);
             if (_WhereClause.Count > 0) {
@@ -275,7 +275,7 @@ namespace SoldeVex.PriveBex.Implementation.Data.Element
             string _nolock = " WITH (nolock)";
             DataConfigSection _Settings = ConfigurationManager.GetSection("SolreraDataAccess") as DataConfigSection;
 
-            var _databasetype = _Settings.DatabaseType.ToString();
+            var _databasetype = _Settings.DatabaseType;
 
             if (_databasetype != "SQLServer")
             {
@@ -307,7 +307,7 @@ namespace SoldeVex.PriveBex.Implementation.Data.Element
           LEFT JOIN PHRRCACTIVSTAT AS st " + _nolock + @" ON a.ActivityStatus = st.ActivityStatus) AS tbl");
             DbParameter[] _dbParameters = { };
             DbParameter[] _references = { };
-            DbAccess _dbAccess = new SoldeVex.PriveBex.Data.Access.DbAccess(_Settings.DatabaseType, _Settings.Server, _Settings.Database, _Settings.User, _Settings.Password);
+            DbAccess _dbAccess = new DbAccess(_Settings.DatabaseType, _Settings.Server, _Settings.Database, _Settings.User, _Settings.Password);
             var _strWhere = _db.ConstructSQLQueryWhereClause(_WhereClause, ref _dbParameters);
             _query.Append(_scriptComb);
             if (_WhereClause.Count > 0) {
@@ -361,7 +361,7 @@ namespace SoldeVex.PriveBex.Implementation.Data.Element
             string _nolock = " WITH (nolock)";
             DataConfigSection _Settings = ConfigurationManager.GetSection("SolreraDataAccess") as DataConfigSection;
 
-            var _databasetype = _Settings.DatabaseType.ToString();
+            var _databasetype = _Settings.DatabaseType;
 
             if (_databasetype != "SQLServer")
             {
@@ -407,7 +407,7 @@ namespace SoldeVex.PriveBex.Implementation.Data.Element
                 _scriptComb = "SELECT * FROM (" + _scriptComb + ") AS tbl" + _db.ConstructSQLQueryWhereClause(DictionaryData.Instance.GetWhereClauseByString(_params), ref _dbParameters);
             }
             DbParameter[] _references = { };
-            DbAccess _dbAccess = new SoldeVex.PriveBex.Data.Access.DbAccess(_Settings.DatabaseType, _Settings.Server, _Settings.Database, _Settings.User, _Settings.Password);
+            DbAccess _dbAccess = new DbAccess(_Settings.DatabaseType, _Settings.Server, _Settings.Database, _Settings.User, _Settings.Password);
             _query.Append(_scriptComb);
 
             var _data = _dbAccess.ExecuteToDictionary(_dbParameters, ref _references, _query.ToString(), ref _errorMessage);

@@ -237,7 +237,7 @@ namespace SoldeVex.PriveBex.Implementation.Data.Element
             string tableuse = tablename;
             string sqlbantu = " SELECT  ss.TableName,st.TableType  FROM    dbo.SDATATABLE AS st  INNER JOIN dbo.SDATASOURCE AS ss ON st.StoreTable = ss.DataSourceName  WHERE st.TableName='"+EscapeSqlValue(tablename)+"'";
 
-            IEnumerable<Dictionary<string, object>> realtable = db.GetDataDictionaryByQuery(sqlbantu.ToString(), out lastSQLExecuted);
+            IEnumerable<Dictionary<string, object>> realtable = db.GetDataDictionaryByQuery(sqlbantu, out lastSQLExecuted);
             if (realtable.Count() > 0)
             {
                 tableuse = realtable.FirstOrDefault()["TableName"].ToString(); //real table used

@@ -356,7 +356,7 @@ namespace SoldeVex.PriveBex.Implementation.Data.Element
                                             AND PositionHead='1'
                                             AND EndDate >= '{1}'", PosCode.Replace("'", "''"), date.Replace("'", "''"));
 
-            IEnumerable<Dictionary<string, object>> dataPa2 = db.GetDataDictionaryByQuery(query.ToString(), ref count);
+            IEnumerable<Dictionary<string, object>> dataPa2 = db.GetDataDictionaryByQuery(query, ref count);
 
             if (dataPa2.Count() > 0)
             {
@@ -423,7 +423,7 @@ namespace SoldeVex.PriveBex.Implementation.Data.Element
                                                     AND StartDate <= '{0}'
                                                     AND EndDate >= '{1}' ", startDate, endDate);
 
-            IEnumerable<Dictionary<string, object>> dataAbsCatN = db.GetDataDictionaryByQuery(query.ToString(), ref count);
+            IEnumerable<Dictionary<string, object>> dataAbsCatN = db.GetDataDictionaryByQuery(query, ref count);
 
             if (dataAbsCatN.Count() > 0)
             {
@@ -438,7 +438,7 @@ namespace SoldeVex.PriveBex.Implementation.Data.Element
                                                                             AND StartDate <= '" + startDate + @"'
                                                                             AND EndDate >= '" + endDate + @"' )";
 
-                IEnumerable<Dictionary<string, object>> dataAbsCatY = db.GetDataDictionaryByQuery(query.ToString(), ref count);
+                IEnumerable<Dictionary<string, object>> dataAbsCatY = db.GetDataDictionaryByQuery(query, ref count);
 
                 dataAbsCat = dataAbsCatTemp; dataAbsCat.AddRange(dataAbsCatY);
             }

@@ -36,7 +36,7 @@ namespace SoldeVex.PriveBex.Implementation.Data.Element
                 dbStructure = dbDac.GetTableStructure("PTRALLOCATION");
                 foreach (TableStructure itemMat04 in dbStructure)
                 {
-                    itemStockAllocation.Add(itemMat04.FieldName.ToString(), "");
+                    itemStockAllocation.Add(itemMat04.FieldName, "");
                 }
                 StringBuilder stbMat006 = new StringBuilder();
                 string sItemType = x["ItemType"].ToString();
@@ -113,11 +113,11 @@ namespace SoldeVex.PriveBex.Implementation.Data.Element
                                 {
                                     if (list.ContainsKey(fieldName.FieldName))
                                     {
-                                        newItem.Add(fieldName.FieldName.ToString(), list[fieldName.FieldName].ToString());
+                                        newItem.Add(fieldName.FieldName, list[fieldName.FieldName].ToString());
                                     }
                                     else
                                     {
-                                        newItem.Add(fieldName.FieldName.ToString(), "");
+                                        newItem.Add(fieldName.FieldName, "");
                                     }
                                 }
                                 paramsStockAllocation.Add(newItem);
@@ -166,7 +166,7 @@ namespace SoldeVex.PriveBex.Implementation.Data.Element
                 dbStructure = dbDac.GetTableStructure("PTRALLOCATION");
                 foreach (TableStructure itemMat04 in dbStructure)
                 {
-                    itemStockAllocation.Add(itemMat04.FieldName.ToString(), "");
+                    itemStockAllocation.Add(itemMat04.FieldName, "");
                 }
 
                 StringBuilder stbMat006 = new StringBuilder();
@@ -238,11 +238,11 @@ namespace SoldeVex.PriveBex.Implementation.Data.Element
                                 {
                                     if (list.ContainsKey(fieldName.FieldName))
                                     {
-                                        newItem.Add(fieldName.FieldName.ToString(), list[fieldName.FieldName].ToString());
+                                        newItem.Add(fieldName.FieldName, list[fieldName.FieldName].ToString());
                                     }
                                     else
                                     {
-                                        newItem.Add(fieldName.FieldName.ToString(), "");
+                                        newItem.Add(fieldName.FieldName, "");
                                     }
                                 }
                                 paramsStockAllocation.Add(newItem);
@@ -369,7 +369,7 @@ select * from @TblMat6";
                 dbStructure = dbDac.GetTableStructure("PTRPRODSUPPORT");
                 foreach (TableStructure itemMat04 in dbStructure)
                 {
-                    itemStockAllocation.Add(itemMat04.FieldName.ToString(), "");
+                    itemStockAllocation.Add(itemMat04.FieldName, "");
                 }
 
                 StringBuilder stbMat006 = new StringBuilder();
@@ -453,11 +453,11 @@ select * from @TblMat6";
                                 {
                                     if (list.ContainsKey(fieldName.FieldName))
                                     {
-                                        newItem.Add(fieldName.FieldName.ToString(), list[fieldName.FieldName].ToString());
+                                        newItem.Add(fieldName.FieldName, list[fieldName.FieldName].ToString());
                                     }
                                     else
                                     {
-                                        newItem.Add(fieldName.FieldName.ToString(), "");
+                                        newItem.Add(fieldName.FieldName, "");
                                     }
                                 }
                                 Production.Add(newItem);

@@ -160,13 +160,13 @@ namespace SoldeVex.PriveBex.Implementation.Data.Element
             lvDataField.Add(new SolreraDataField()
             {
                 FieldName = "ValueResult",
-                FieldDataType = SoldeVex.PriveBex.Data.Access.DataType.Decimal,
+                FieldDataType = DataType.Decimal,
                 DataValue = lc_result_by
             });
             lvDataField.Add(new SolreraDataField()
             {
                 FieldName = "UserAnswer",
-                FieldDataType = SoldeVex.PriveBex.Data.Access.DataType.String,
+                FieldDataType = DataType.String,
                 DataValue = param_list[0]
             });
 
@@ -204,7 +204,7 @@ namespace SoldeVex.PriveBex.Implementation.Data.Element
             lvDataField.Add(new SolreraDataField()
             {
                 FieldName = "CreateBy",
-                FieldDataType = SoldeVex.PriveBex.Data.Access.DataType.String,
+                FieldDataType = DataType.String,
                 DataValue = param_list[6]
             });
             lvDB.UpdateData("PHRTRQUESBANK", lvDataField, lvWhere_data);

@@ -52,7 +52,7 @@ namespace SoldeVex.PriveBex.Implementation.Data.Element
                 if (arrParam[i].Contains("Token"))
                 {
                     string Tokens = arrParam[i];
-                    Params = Params.Replace(Tokens.ToString(), "");
+                    Params = Params.Replace(Tokens, "");
                     var start = Tokens.IndexOf("[") + 1;
                     var end = Tokens.IndexOf("]");
                     var result2 = Tokens.Substring(start, end - start);
@@ -60,14 +60,14 @@ namespace SoldeVex.PriveBex.Implementation.Data.Element
                     string[] arrToken = Tokens.Split(new[] { "[" + result2 + "]" }, StringSplitOptions.RemoveEmptyEntries);
                     if (arrToken.Length == 2)
                     {
-                        Token = arrToken[1].ToString();
+                        Token = arrToken[1];
                     }
                 }
 
                 if (arrParam[i].Contains("ResultType"))
                 {
                     string ResultTypes = arrParam[i];
-                    Params = Params.Replace(ResultTypes.ToString(), "");
+                    Params = Params.Replace(ResultTypes, "");
                     var start = ResultTypes.IndexOf("[") + 1;
                     var end = ResultTypes.IndexOf("]");
                     var result2 = ResultTypes.Substring(start, end - start);
@@ -75,7 +75,7 @@ namespace SoldeVex.PriveBex.Implementation.Data.Element
                     string[] arrResultType = ResultTypes.Split(new[] { "[" + result2 + "]" }, StringSplitOptions.RemoveEmptyEntries);
                     if (arrResultType.Length == 2)
                     {
-                        ResultType = arrResultType[1].ToString();
+                        ResultType = arrResultType[1];
                     }
                 }
             }

@@ -53,7 +53,7 @@ namespace SoldeVex.PriveBex.Implementation.Data.Element
                                              , Datenow
                                              );
 
-            var data = DB.GetDataDictionaryByQuery(_query.ToString(), out exception);
+            var data = DB.GetDataDictionaryByQuery(_query, out exception);
             if (data.Count() > 0)
             {
                 _tmpres = data.ToList();
@@ -111,7 +111,7 @@ namespace SoldeVex.PriveBex.Implementation.Data.Element
                                                     AND     EndDate
                         OR MedicalFamilyCode = ''", EscapeSqlValue(_params), Datenow);
 
-            var data = DB.GetDataDictionaryByQuery(_query.ToString(), out exception);
+            var data = DB.GetDataDictionaryByQuery(_query, out exception);
             if (data.Count() > 0)
             {
                 _tmpres = data.ToList();
@@ -145,7 +145,7 @@ namespace SoldeVex.PriveBex.Implementation.Data.Element
             AND DT.StartDate <= '" + Datenow + @"'
             AND DT.EndDate >= '" + Datenow + "' ");
 
-            var data = DB.GetDataDictionaryByQuery(_query.ToString() + _filtertyp, out exception);
+            var data = DB.GetDataDictionaryByQuery(_query + _filtertyp, out exception);
             if(data.Count() > 0)
                 {
                     _tmpres = data.ToList();
@@ -185,7 +185,7 @@ namespace SoldeVex.PriveBex.Implementation.Data.Element
             AND DE.StartDate <= '" + Datenow + @"'
             AND DE.EndDate >= '" + Datenow + "' ");
 
-            var data = DB.GetDataDictionaryByQuery(_query.ToString()+_filtertyp, out exception);
+            var data = DB.GetDataDictionaryByQuery(_query+_filtertyp, out exception);
             if (data.Count() > 0)
             {
                 _tmpres = data.ToList();
@@ -223,7 +223,7 @@ namespace SoldeVex.PriveBex.Implementation.Data.Element
                                             WHERE   tabsence.quotadeduction = 'Y' ", EscapeSqlValue(_params), Datenow
                                              );
 
-            var data = DB.GetDataDictionaryByQuery(_query.ToString(), out exception);
+            var data = DB.GetDataDictionaryByQuery(_query, out exception);
             if (data.Count() > 0)
             {
                 _tmpres = data.ToList();
@@ -286,7 +286,7 @@ namespace SoldeVex.PriveBex.Implementation.Data.Element
                      AND PIC1 = '{1}' OR PIC2 = '{1}' OR PIC3 = '{1}' OR PIC4 = '{1}' OR UserName = '{1}'
                ORDER BY DateOfTask ASC ", Datenow, EscapeSqlValue(_params));
 
-            var data = DB.GetDataDictionaryByQuery(_query.ToString(), out exception);
+            var data = DB.GetDataDictionaryByQuery(_query, out exception);
             if (data.Count() > 0)
             {
                 _tmpres = data.ToList();
@@ -326,7 +326,7 @@ namespace SoldeVex.PriveBex.Implementation.Data.Element
                 if (param[i].Contains("Token"))
                 {
                     string a = param[i];
-                    QueryToken = QueryToken.Replace(a.ToString(), "");
+                    QueryToken = QueryToken.Replace(a, "");
 
                     int index1 = a.IndexOf("[") + 1;
                     int index2 = a.IndexOf("]");
@@ -334,7 +334,7 @@ namespace SoldeVex.PriveBex.Implementation.Data.Element
                     string[] a1 = a.Split(new string[] { "[" + strbetween + "]" }, StringSplitOptions.RemoveEmptyEntries);
                     if (a1.Length == 2)
                     {
-                        Token = a1[1].ToString();
+                        Token = a1[1];
                     }
 
                 }
@@ -342,7 +342,7 @@ namespace SoldeVex.PriveBex.Implementation.Data.Element
                 if (param[i].Contains("ResultType"))
                 {
                     string b = param[i];
-                    QueryToken = QueryToken.Replace(b.ToString(), "");
+                    QueryToken = QueryToken.Replace(b, "");
 
                     int index11 = b.IndexOf("[") + 1;
                     int index22 = b.IndexOf("]");
@@ -350,7 +350,7 @@ namespace SoldeVex.PriveBex.Implementation.Data.Element
                     string[] b2 = b.Split(new string[] { "[" + strbetween2 + "]" }, StringSplitOptions.RemoveEmptyEntries);
                     if (b2.Length == 2)
                     {
-                        ResultType = b2[1].ToString();
+                        ResultType = b2[1];
                     }
 
                 }
@@ -412,7 +412,7 @@ namespace SoldeVex.PriveBex.Implementation.Data.Element
                 _querywhr.AppendFormat("     AND runmain.EmpIDAs != '{0}' ) ", resultUserByToken.emp_id);
                 _querywhr.AppendFormat("   AND ( ( runapv.EmployeeID = '{0}' ", resultUserByToken.emp_id);
                 _querywhr.AppendFormat("      AND '{0}' != '' ) ", resultUserByToken.emp_id);
-                _querywhr.AppendFormat(" OR ( runapv.Position = '{0}' AND '{0}' != '' ) ", Position.ToString());
+                _querywhr.AppendFormat(" OR ( runapv.Position = '{0}' AND '{0}' != '' ) ", Position);
                 foreach (var item in Group)
                 {
                     if (!string.IsNullOrWhiteSpace(item))
