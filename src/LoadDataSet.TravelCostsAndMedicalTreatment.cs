@@ -598,14 +598,5 @@ namespace SoldeVex.PriveBex.Implementation.Data.Element
 
             return _result;
         }
-
-        private static string EscapeSqlValue(object value)
-        {
-            // Doubles every single quote so the value can sit inside a quoted SQL string literal;
-            // a null value becomes an empty string through Convert.ToString, so the caller gets ''
-            // rather than an exception.
-            return Convert.ToString(value).Replace("'", "''");
-        }
-
     }
 }

@@ -28,6 +28,14 @@ namespace SoldeVex.PriveBex.Implementation.Data.Element
             }
         }
 
+        private static string EscapeSqlValue(object value)
+        {
+            // Doubles every single quote so the value can sit inside a quoted SQL string literal;
+            // a null value becomes an empty string through Convert.ToString, so the caller gets ''
+            // rather than an exception.
+            return Convert.ToString(value).Replace("'", "''");
+        }
+
         public List<Dictionary<string, object>> PDSTMABSENTYPE(string _params)
         {
             IDatabase DB = DatabaseFactory.Create();
