@@ -49,7 +49,7 @@ namespace SoldeVex.PriveBex.Implementation.Data.Element
                 AND EndDate >= '" + EscapeSqlValue(_parameter[1]) + @"' GROUP BY CostType ";
 
             var data = _database.GetDataDictionaryByQuery(_query, ref _database_name);
-            string _filterPositionID = "";
+            string _filterValues = "";
 
             // Count() followed by foreach enumerates data twice; this is harmless only while the
             // result is already materialised.
@@ -62,12 +62,12 @@ namespace SoldeVex.PriveBex.Implementation.Data.Element
                     {
                         // The first value gets no leading comma; the loop builds a list such as
                         // 'A','B' for the SQL IN clause.
-                        _filterPositionID = "'" + EscapeSqlValue(_item["CostType"].ToString()) + "'";
+                        _filterValues = "'" + EscapeSqlValue(_item["CostType"].ToString()) + "'";
 
                     }
                     else
                     {
-                        _filterPositionID = _filterPositionID + ",'" + EscapeSqlValue(_item["CostType"].ToString()) + "'";
+                        _filterValues = _filterValues + ",'" + EscapeSqlValue(_item["CostType"].ToString()) + "'";
 
                     }
 
@@ -78,9 +78,9 @@ namespace SoldeVex.PriveBex.Implementation.Data.Element
 
             // An empty filter means no cost rows matched; the method then returns an empty list
             // and skips the second query, because IN () is invalid SQL.
-            if (_filterPositionID != "")
+            if (_filterValues != "")
             {
-                _query = "SELECT * FROM PHRTVCOSTYP WITH ( NOLOCK ) WHERE CostType IN(" + _filterPositionID + ")";
+                _query = "SELECT * FROM PHRTVCOSTYP WITH ( NOLOCK ) WHERE CostType IN(" + _filterValues + ")";
 
                 var _data = _database.GetDataDictionaryByQuery(_query, ref _database_name);
                 if (_data.Count() > 0)
@@ -124,7 +124,7 @@ namespace SoldeVex.PriveBex.Implementation.Data.Element
                 AND EndDate >= '" + EscapeSqlValue(_parameter[1]) + @"' GROUP BY Currency ";
 
             var data = _database.GetDataDictionaryByQuery(_query, ref _database_name);
-            string _filterPositionID = "";
+            string _filterValues = "";
 
             if (data.Count() > 0)
             {
@@ -133,12 +133,12 @@ namespace SoldeVex.PriveBex.Implementation.Data.Element
                 {
                     if (_no == 0)
                     {
-                        _filterPositionID = "'" + EscapeSqlValue(_item["Currency"].ToString()) + "'";
+                        _filterValues = "'" + EscapeSqlValue(_item["Currency"].ToString()) + "'";
 
                     }
                     else
                     {
-                        _filterPositionID = _filterPositionID + ",'" + EscapeSqlValue(_item["Currency"].ToString()) + "'";
+                        _filterValues = _filterValues + ",'" + EscapeSqlValue(_item["Currency"].ToString()) + "'";
 
                     }
 
@@ -147,10 +147,10 @@ namespace SoldeVex.PriveBex.Implementation.Data.Element
 
             }
 
-            if (_filterPositionID != "")
+            if (_filterValues != "")
             {
                 // Only currencies that have at least one matching cost row are listed.
-                _query = "SELECT * FROM PHRPYCURR WITH ( NOLOCK ) WHERE Currency IN(" + _filterPositionID + ")";
+                _query = "SELECT * FROM PHRPYCURR WITH ( NOLOCK ) WHERE Currency IN(" + _filterValues + ")";
 
                 var _data = _database.GetDataDictionaryByQuery(_query, ref _database_name);
                 if (_data.Count() > 0)
@@ -242,7 +242,7 @@ namespace SoldeVex.PriveBex.Implementation.Data.Element
                   AND md2.EndDate >= '" + EscapeSqlValue(_parameter[1]) + @"'";
 
             var data = _database.GetDataDictionaryByQuery(_query, ref _database_name);
-            string _filterPositionID = "";
+            string _filterValues = "";
 
             if (data.Count() > 0)
             {
@@ -266,7 +266,7 @@ namespace SoldeVex.PriveBex.Implementation.Data.Element
 
                 var _dataTreatmentType = _database.GetDataDictionaryByQuery(_query, ref _database_name);
 
-                // With no matching entitlement rows, _filterPositionID stays empty and no IN ()
+                // With no matching entitlement rows, _filterValues stays empty and no IN ()
                 // query is sent, which would be invalid SQL.
                 if (_dataTreatmentType.Count() > 0)
                 {
@@ -275,12 +275,12 @@ namespace SoldeVex.PriveBex.Implementation.Data.Element
                     {
                         if (_no == 0)
                         {
-                            _filterPositionID = "'" + EscapeSqlValue(_itemTreatmentType["TreatmentType"].ToString()) + "'";
+                            _filterValues = "'" + EscapeSqlValue(_itemTreatmentType["TreatmentType"].ToString()) + "'";
 
                         }
                         else
                         {
-                            _filterPositionID = _filterPositionID + ",'" + EscapeSqlValue(_itemTreatmentType["TreatmentType"].ToString()) + "'";
+                            _filterValues = _filterValues + ",'" + EscapeSqlValue(_itemTreatmentType["TreatmentType"].ToString()) + "'";
 
                         }
 
@@ -291,7 +291,7 @@ namespace SoldeVex.PriveBex.Implementation.Data.Element
                     // query without a second escape.
                     _query = @" SELECT  *
         FROM    dbo.PHRBNMEDTREATTYP AS p WITH ( NOLOCK )
-        WHERE   TreatmentType IN ( " + _filterPositionID + @" )
+        WHERE   TreatmentType IN ( " + _filterValues + @" )
                 AND p.StartDate <= '" + EscapeSqlValue(_parameter[1]) + @"'
                 AND p.EndDate >= '" + EscapeSqlValue(_parameter[1]) + @"' ";
 
@@ -336,7 +336,7 @@ namespace SoldeVex.PriveBex.Implementation.Data.Element
                   AND md2.EndDate >= '" + EscapeSqlValue(_parameter[1]) + @"'";
 
             var data = _database.GetDataDictionaryByQuery(_query, ref _database_name);
-            string _filterPositionID = "";
+            string _filterValues = "";
 
             if (data.Count() > 0)
             {
@@ -365,12 +365,12 @@ namespace SoldeVex.PriveBex.Implementation.Data.Element
                     {
                         if (_no == 0)
                         {
-                            _filterPositionID = "'" + EscapeSqlValue(_itemMedicalFamily["MedicalFamily"].ToString()) + "'";
+                            _filterValues = "'" + EscapeSqlValue(_itemMedicalFamily["MedicalFamily"].ToString()) + "'";
 
                         }
                         else
                         {
-                            _filterPositionID = _filterPositionID + ",'" + EscapeSqlValue(_itemMedicalFamily["MedicalFamily"].ToString()) + "'";
+                            _filterValues = _filterValues + ",'" + EscapeSqlValue(_itemMedicalFamily["MedicalFamily"].ToString()) + "'";
 
                         }
 
@@ -381,7 +381,7 @@ namespace SoldeVex.PriveBex.Implementation.Data.Element
                     // valid on the requested date are returned.
                     _query = @" SELECT  *
         FROM    dbo.PHRBNMEDFAMCAT AS p WITH ( NOLOCK )
-        WHERE   MedicalFamily IN ( " + _filterPositionID + @" )
+        WHERE   MedicalFamily IN ( " + _filterValues + @" )
                 AND p.StartDate <= '" + EscapeSqlValue(_parameter[1]) + @"'
                 AND p.EndDate >= '" + EscapeSqlValue(_parameter[1]) + @"' ";
 
@@ -441,18 +441,18 @@ namespace SoldeVex.PriveBex.Implementation.Data.Element
                 var _listTreatType = _database.GetData("PHRBNMEDTREATTYP", _whereClause);
                 if (_listTreatType.Count() > 0)
                 {
-                    string _filterPositionID = "";
+                    string _filterValues = "";
                     int _no = 0;
                     foreach (var _item in _listTreatType)
                     {
                         if (_no == 0)
                         {
-                            _filterPositionID = "'" + EscapeSqlValue(_item["TreatmentType"].ToString()) + "'";
+                            _filterValues = "'" + EscapeSqlValue(_item["TreatmentType"].ToString()) + "'";
 
                         }
                         else
                         {
-                            _filterPositionID = _filterPositionID + ",'" + EscapeSqlValue(_item["TreatmentType"].ToString()) + "'";
+                            _filterValues = _filterValues + ",'" + EscapeSqlValue(_item["TreatmentType"].ToString()) + "'";
 
                         }
 
@@ -473,12 +473,12 @@ namespace SoldeVex.PriveBex.Implementation.Data.Element
                 AND (p.PayType ='*' OR p.PayType ='" + EscapeSqlValue(_dataemployee["PayrollType"]) + @"')
                 AND (p.PayClass='*' OR p.PayClass='" + EscapeSqlValue(_dataemployee["PayrollClass"]) + @"')
                 AND (p.PayGrade='*' OR p.PayGrade='" + EscapeSqlValue(_dataemployee["PayrollGrade"]) + @"')
-                AND (p.TreatmentType IN (" + _filterPositionID + @"))";
+                AND (p.TreatmentType IN (" + _filterValues + @"))";
                     var _dataFilter = _database.GetDataDictionaryByQuery(_query, ref _database_name);
 
                     if (_dataFilter.Count() > 0)
                     {
-                        _filterPositionID = "";
+                        _filterValues = "";
                         _no = 0;
                         // The covered treatment types rebuild the IN list; these are the types
                         // that pass both the claim-type match and the coverage rules.
@@ -486,12 +486,12 @@ namespace SoldeVex.PriveBex.Implementation.Data.Element
                         {
                             if (_no == 0)
                             {
-                                _filterPositionID = "'" + EscapeSqlValue(_item["TreatmentType"].ToString()) + "'";
+                                _filterValues = "'" + EscapeSqlValue(_item["TreatmentType"].ToString()) + "'";
 
                             }
                             else
                             {
-                                _filterPositionID = _filterPositionID + ",'" + EscapeSqlValue(_item["TreatmentType"].ToString()) + "'";
+                                _filterValues = _filterValues + ",'" + EscapeSqlValue(_item["TreatmentType"].ToString()) + "'";
 
                             }
 
@@ -503,7 +503,7 @@ namespace SoldeVex.PriveBex.Implementation.Data.Element
                         // the requested date.
                         _query = @" SELECT  *
         FROM    dbo.PHRBNMEDTREATTYP AS p WITH ( NOLOCK )
-        WHERE   TreatmentType IN ( " + _filterPositionID + @" )
+        WHERE   TreatmentType IN ( " + _filterValues + @" )
                 AND p.StartDate <= '" + EscapeSqlValue(_parameter[1]) + @"'
                 AND p.EndDate >= '" + EscapeSqlValue(_parameter[1]) + @"' ";
 
