@@ -5,7 +5,6 @@ using System.Data;
 using System.Linq;
 using System.Linq.Expressions;
 using SoldeVex.PriveBex.Data.Access;
-using System.Configuration;
 
 namespace SoldeVex.PriveBex.Implementation.Data.Element
 {
